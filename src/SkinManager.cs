@@ -1,0 +1,183 @@
+using UnityEngine;
+
+
+/// <summary>
+/// This class manages skins in the gmae
+/// </summary>
+public class SkinManager : MonoBehaviour
+{
+    /// <summary>
+    /// Holds All config for body skins
+    /// </summary>
+    [SerializeField]
+    private SkinStoreConfig skinConfigs;
+
+
+    /// <summary>
+    /// Holds All config for helmet skins
+    /// </summary>
+    [SerializeField]
+    private HelmetStoreConfig helmetConfigs;
+
+
+    /// <summary>
+    /// Holds All config for body skins
+    /// </summary>
+    public SkinStoreConfig Skins { get { return skinConfigs; } }
+
+
+    /// <summary>
+    /// Holds All config for helmet skins
+    /// </summary>
+    public HelmetStoreConfig Helmets { get { return helmetConfigs; } }
+
+
+    [Space]
+    [Header("Defaults")]
+    /// <summary>
+    /// Default Body config
+    /// </summary>
+    [SerializeField]
+    private SkinStoreConfig.SkinConfig defaultBody;
+
+    public SkinStoreConfig.SkinConfig DefaultBody { get { return defaultBody; } }
+
+
+    /// <summary>
+    /// Default helmet
+    /// </summary>
+    [SerializeField]
+    private HelmetStoreConfig.HelmetConfig defaultHelmet;
+
+    public HelmetStoreConfig.HelmetConfig DefaultHelmet { get { return defaultHelmet; } }
+
+    /// <summary>
+    /// Finds body configuration by its Id and returns it.
+    /// </summary>
+    /// <param name="id"></param>
+    /// <returns></returns>
+    public SnakeBodyConfig GetBodyConfigById(string id)
+    {
+        // The default body is returned when no id matches, including a null or unknown saved id.
+        SnakeBodyConfig sbc = defaultBody.bodyConfig;
+
+        // The loop does not stop at a match, so with duplicate ids the last entry wins.
+        for (int i = 0; i < skinConfigs.SkinConfigs.Length; i++)
+        {
+            if (skinConfigs.SkinConfigs[i].id == id) {
+                sbc = skinConfigs.SkinConfigs[i].bodyConfig;
+            }
+        }
+
+        return sbc;
+
+    }
+
+    /// <summary>
+    /// Finds Skin Config in config list
+    /// </summary>
+    /// <param name="id"></param>
+    /// <returns></returns>
+    public SkinStoreConfig.SkinConfig GetSkinById(string id)
+    {
+        SkinStoreConfig.SkinConfig sbc = defaultBody;
+
+        for (int i = 0; i < skinConfigs.SkinConfigs.Length; i++)
+        {
+            if (skinConfigs.SkinConfigs[i].id == id)
+            {
+                sbc = skinConfigs.SkinConfigs[i];
+            }
+        }
+
+        return sbc;
+
+    }
+
+
+    /// <summary>
+    /// Finds Helmet Config by its id
+    /// </summary>
+    /// <param name="id"></param>
+    /// <returns></returns>
+    public HelmetStoreConfig.HelmetConfig GetHelmetByID(string id)
+    {
+        // A fresh default is built here, unlike the body lookup, so only the default sprite is
+        // copied and the layer is forced to HelmetDown.
+        HelmetStoreConfig.HelmetConfig hsc = new HelmetStoreConfig.HelmetConfig();
+        hsc.helmetSprite = defaultHelmet.helmetSprite;
+        hsc.Layer = HelmetStoreConfig.HelmetConfig.HelmetLayer.HelmetDown;
+
+        for (int i = 0; i < helmetConfigs.HelmetConfigs.Length; i++)
+        {
+            if (helmetConfigs.HelmetConfigs[i].id == id)
+            {
+                // Config entries are copied in whole, so a match also brings that entry's own
+                // layer.
+                hsc = helmetConfigs.HelmetConfigs[i];
+            }
+        }
+
+        return hsc;
+
+    }
+
+
+    public string GetCurrentBodyID()
+    {
+        string id = Snake.Managers.GameManager.Instance.GameData.currentSkinID;
+        return id;
+    }
+
+    public string GetCurrentHelmetID()
+    {
+        string id = Snake.Managers.GameManager.Instance.GameData.currentHelmetID;
+        return id;
+    }
+
+
+    /// <summary>
+    /// Reurns Current body config by the id saved in GameManager load data!
+    /// </summary>
+    /// <returns> A configuration for snake's body skin! </returns>
+    public SnakeBodyConfig GetCurrentBodyConfig()
+    {
+        SnakeBodyConfig sbc = defaultBody.bodyConfig;
+
+        // Reads the saved skin id from GameManager, so GameData must be loaded before this runs.
+        string id = Snake.Managers.GameManager.Instance.GameData.currentSkinID;
+
+        for (int i = 0; i < skinConfigs.SkinConfigs.Length; i++)
+        {
+            if(skinConfigs.SkinConfigs[i].id == id)
+            {
+                sbc = skinConfigs.SkinConfigs[i].bodyConfig;
+            }
+        }
+
+        return sbc;
+    }
+
+
+    /// <summary>
+    /// Returns Current helmet sprite by the id saved in GameManager load data.
+    /// </summary>
+    /// <returns> The sprite of the snake's current helmet! </returns>
+    public Sprite GetCurrentHelmetSprite()
+    {
+        Sprite s = defaultHelmet.helmetSprite;
+
+        string id = Snake.Managers.GameManager.Instance.GameData.currentHelmetID;
+
+        for (int i = 0; i < helmetConfigs.HelmetConfigs.Length; i++)
+        {
+            if (helmetConfigs.HelmetConfigs[i].id == id)
+            {
+                s = helmetConfigs.HelmetConfigs[i].helmetSprite;
+            }
+        }
+
+        return s;
+    }
+
+}

@@ -21,6 +21,7 @@ public class IAPController : MonoBehaviour
             m_IAPManager = new IAPManager();
             Debug.Log("IAP is :" + m_IAPManager);
         }
+        Init();
     }
 
     public void Init()
@@ -31,6 +32,7 @@ public class IAPController : MonoBehaviour
 
     public void BuyProduct(string productID)
     {
+        m_IAPManager.OnAIPHandleResult -= IAPHandler;
         m_IAPManager.OnAIPHandleResult += IAPHandler;
         m_IAPManager.BuyProduct(productID);
     }

@@ -1,7 +1,6 @@
 using System.Collections;
 using DG.Tweening;
 using Gameplay;
-using Snake.Gameplay.Controllers;
 using UnityEngine;
 
 /// <summary>

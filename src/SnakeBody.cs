@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using Snake.Managers;
-using Snake.SnakeAI;
 
 using UnityEngine;
 
@@ -155,7 +154,7 @@ public class SnakeBody : MonoBehaviour
 
 
 
-        if (movementState == SnakeController.MovementState.Moveing)
+        if (movementState == SnakeController.MovementState.Walking)
         {
           
             // Lerp factor is speed times frame time, e.g. 5 × 0.02 = 0.1, covering a tenth of the
@@ -179,7 +178,7 @@ public class SnakeBody : MonoBehaviour
     {
 
 
-        if (movementState == SnakeController.MovementState.Moveing)
+        if (movementState == SnakeController.MovementState.Walking)
         {
             followSpeed = overTime;
         }
@@ -199,7 +198,7 @@ public class SnakeBody : MonoBehaviour
 
 
         pos = transform.position;
-        if (movementState == SnakeController.MovementState.Moveing)
+        if (movementState == SnakeController.MovementState.Walking)
         {
             followSpeed = overTime * Time.deltaTime * timeMultiplier;
         }

@@ -4,12 +4,10 @@ using Spine.Unity;
 using DG.Tweening;
 using Snake.Managers;
 using UnityEngine.UI;
-using Snake.Mirrors;
 using Snake.Setting;
 using System.Collections;
 using UniRx;
 using System.Collections.Generic;
-using Snake.Network;
 
 public class WaitingViewController : Photon.MonoBehaviour, IView {
 

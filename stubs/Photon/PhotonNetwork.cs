@@ -16,6 +16,7 @@ public static class PhotonNetwork
 	static PhotonStandInRunner runner;
 	static readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
 	static readonly PhotonPlayer local = new PhotonPlayer();
+	static readonly List<GameObject> spawned = new List<GameObject>();
 	static int lastViewID;
 
 	public static int sendRate = 20, sendRateOnSerialize = 10;
@@ -60,6 +61,9 @@ public static class PhotonNetwork
 		offline = false;
 		pending.Clear();
 		Leave();
+		// Leaving the room destroys what was instantiated over the network, as PUN cleans up on leaving.
+		foreach (var go in spawned) if (go != null) UnityEngine.Object.Destroy(go);
+		spawned.Clear();
 		Later(1, () => Send("OnDisconnectedFromPhoton"));
 	}
 
@@ -107,6 +111,7 @@ public static class PhotonNetwork
 			view.viewID = ++lastViewID;
 			view.ownerId = ownerId;
 		}
+		spawned.Add(copy);
 		return copy;
 	}
 
@@ -162,6 +167,7 @@ public static class PhotonNetwork
 		if (runner != null) return;
 		offline = false;
 		pending.Clear();
+		spawned.Clear();
 		Leave();
 		var go = new GameObject("PhotonStandIn");
 		UnityEngine.Object.DontDestroyOnLoad(go);

@@ -70,6 +70,9 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		[field: SerializeField] public string text { get; set; } = "";
+		[SerializeField] string m_Text = "";
+		public Text textComponent;
+		// The typed text is shown by the field's own Text, as Unity's InputField shows it.
+		public string text { get => m_Text; set { m_Text = value; if (textComponent != null) textComponent.text = value; } }
 	}
 }

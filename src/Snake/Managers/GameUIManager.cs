@@ -149,6 +149,7 @@ namespace Snake.Managers
 
             network.OnRoomJoined -= OpenWaitingView;
 
+            viewsManager.WaitingView.OnTimerCompelete -= JoinGame;
             viewsManager.WaitingView.OnTimerCompelete += JoinGame;
         }
         private void JoinGame()

@@ -28,7 +28,6 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) => !(a == b);
 
 		public static void Destroy(Object obj) { if (!(obj is null)) EngineLoop.destroyQueue.Add(obj); }
-		public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
 		public static void DontDestroyOnLoad(Object target)
 		{
 			var go = target as GameObject ?? (target as Component)?.gameObject;

@@ -38,8 +38,6 @@ namespace UnityEngine
 	{
 		[SerializeField] float shapeRadius = 1;
 		public ShapeModule shape => new ShapeModule(this);
-		public void Play() { }
-		public void Stop() { }
 		public struct ShapeModule
 		{
 			readonly ParticleSystem system;
@@ -51,10 +49,7 @@ namespace UnityEngine
 	public class AudioClip : Object { }
 	public class AudioSource : Behaviour
 	{
-		[field: SerializeField] public AudioClip clip { get; set; }
-		public void Play() => Debug.Log("[audio] " + clip?.name);
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1) => Debug.Log("[audio] " + clip?.name);
-		public void Stop() { }
 	}
 
 	public static class Gizmos

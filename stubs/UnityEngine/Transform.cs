@@ -69,7 +69,6 @@ namespace UnityEngine
 		}
 		internal void Link(Transform np) { p?.kids.Remove(this); p = np; np?.kids.Add(this); Physics.Moved(this); }
 
-		public int GetSiblingIndex() => p is null ? 0 : p.kids.IndexOf(this);
 		public void SetSiblingIndex(int index)
 		{
 			if (p is null) return;
@@ -92,6 +91,5 @@ namespace UnityEngine
 			rotation = q * rotation;
 		}
 		public void Rotate(Vector3 eulers) => localRotation = lr * Quaternion.Euler(eulers);
-		public void Translate(Vector3 translation) => position += TransformDirection(translation);
 	}
 }

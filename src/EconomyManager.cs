@@ -54,6 +54,7 @@ public class EconomyManager : MonoBehaviour
         {
             place = coinsWon.Length;
         }
+        if (place == 0) place = coinsWon.Length;
 
         int placeIndex = place - 1;
         return coinsWon[placeIndex];

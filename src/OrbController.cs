@@ -18,8 +18,7 @@ public class OrbController : MonoBehaviour
 
     [SerializeField] private int orbFactor = 1;
     /// <summary>
-    /// In the five-argument Setup the factor multiplies in place, so each reuse with the flag on
-    /// compounds it (1, 4, 16…).
+    /// The factor of an orb that a snake leaves (the five-argument Setup with the flag on).
     /// </summary>
     [SerializeField] private int orbFactorMultiplayer = 4;
     [SerializeField] private float checkingUpdateTime = 0.5f;
@@ -81,8 +80,8 @@ public class OrbController : MonoBehaviour
         SetMaterialByID(materialID);
         this.orbsManager = orbsManager;
         this.storm = storm;
-        if (multiplayOrbFactor)
-            orbFactor *= orbFactorMultiplayer;
+        // Set, not multiplied: a pooled orb reused for the field counts one again.
+        orbFactor = multiplayOrbFactor ? orbFactorMultiplayer : 1;
     }
 
     /// <summary>

@@ -325,9 +325,9 @@ public class OrbsNetworkManager : Photon.MonoBehaviour
             float rad = (int) (storm.CurrentRadius * storm.CurrentRadius) + 10;
             for (var i = orderedOrbs.Count - 1; i >= 0; i--)
             {
-                // Layers are sorted by distance, so once a layer's bound falls inside the storm,
-                // all inner layers do too and the scan stops.
-                if (distanceBetweenLayers * i + 1 >= rad)
+                // Layers are sorted by distance, so once a layer's outer bound falls inside the
+                // storm, all inner layers do too and the scan stops.
+                if (distanceBetweenLayers * (i + 1) >= rad)
                 {
                     for (var j = 0; j < orderedOrbs[i].Count; j++)
                     {

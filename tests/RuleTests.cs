@@ -246,7 +246,7 @@ public class RuleTests
 	}
 
 	[Fact]
-	public void Collisions_OwnBodyIsHarmless_HeadOnKillsBoth_TheStormKillsAfterItsTime_BoostingStopsAtTheStartLength()
+	public void Collisions_BoostingStopsAtTheStartLength_OwnBodyIsHarmless_HeadOnTheSnakeHitFirstDies_TheStormKillsAfterItsTime()
 	{
 		Named();
 		Play(ais: 2);

@@ -282,6 +282,9 @@ public class JobTests
 		Run(0.5f);
 		Assert.NotEqual(was, ultra.transform.position);
 
+		// Held still (a disable ends its drift), as the head could not be put ahead of a moving orb in one frame.
+		ultra.gameObject.SetActive(false);
+		ultra.gameObject.SetActive(true);
 		int length = snake.SnakeInfo.length;
 		eaten.Clear();
 		for (int i = 0; ultra != null && ultra.gameObject.layer != 0; i++)

@@ -334,6 +334,9 @@ public class RuleTests
 		Run(0.1f);
 		Assert.True(ai.IsSnakeInPortal);
 		Assert.True(Flat(aiHead.position, exit) < 1);
+		// The player taken across the arena from the AI, out of its way, while a pair is up.
+		void Across(Vector3 from) { var at = -new Vector3(from.x, 0, from.z).normalized * 40; Place(snake.transform, at, Vector3.Cross(Vector3.up, at)); }
+		Across(exit);
 		Until(() => Object.FindObjectsOfType<Portal>().Length == 0, 5, "the AI's pair closed");
 
 		// The player's pair placed, the snake taken aside and the AI put into its entry instead.
@@ -341,7 +344,7 @@ public class RuleTests
 		Down(button);
 		EngineLoop.PointerUp(Go(button));
 		Place(aiHead, snake.transform.position + snake.transform.forward, snake.transform.forward);
-		snake.transform.position += snake.transform.right * 20;
+		Across(aiHead.position);
 		EngineLoop.Step();
 		Assert.False(snake.IsSnakeInPortal || ai.IsSnakeInPortal);
 		Assert.Equal(2, Object.FindObjectsOfType<Portal>().Length);

@@ -199,10 +199,11 @@ public class RuleTests
 		Play();
 		Until(() => Storm.CurrentRadius == 5, 5, "the ring at its minimum");
 		OrbController inside = Orb(3, 0), near = Orb(7, 0), far = Orb(0, 30);
-		Run(3);
+		// Each sweep (every 0.5 s) passes over the orb after one it removes, so a crowded layer takes a few; a swept
+		// orb may be on the field again elsewhere, taken from the pool.
+		bool Stays(OrbController orb, Vector3 at) => orb.gameObject.activeSelf && Flat(orb.transform.position, at) < 1e-3f;
+		Until(() => !Stays(near, new Vector3(7, 0, 0)) && !Stays(far, new Vector3(0, 0, 30)), 6, "the orbs 2 and 25 units outside the ring swept");
 		Assert.True(inside.gameObject.activeSelf);
-		Assert.False(near.gameObject.activeSelf, "an orb 2 units outside the ring stays");
-		Assert.False(far.gameObject.activeSelf, "an orb 25 units outside the ring stays");
 
 		var pool = GM.PoolManager.Orb;
 		int idle = pool.GetCount();

@@ -127,7 +127,6 @@ public static class Scene
 		var uiCamera = Go(null, "GameUICamera", typeof(Camera));
 		var canvas = Go(null, "Canvas", typeof(ViewsManager)).transform;
 		Set(ui, "gameUiCamera", uiCamera.GetComponent<Camera>(), "gameUICanvas", canvas.gameObject);
-		var economy = gm.GetComponent<EconomyManager>();
 
 		var name = View<UserNameViewController>(canvas, "UserName");
 		Go(name.transform, "NameInput", typeof(InputField)).GetComponent<InputField>().textComponent = Text(name.transform.Find("NameInput"), "Text");
@@ -148,7 +147,6 @@ public static class Scene
 		Button(menu.transform, "CoinsStoreButton", "+ COINS", ui, "OpenCoinsStore");
 		Button(menu.transform, "SettingsButton", "SETTINGS", ui, "OpenSettingsView");
 		Button(menu.transform, "NameButton", "CHANGE NAME", ui, "OpenUserNameView");
-		Button(menu.transform, "FreeCoinsButton", "WATCH A VIDEO", economy, "ShowAd");
 		var chest = Go(menu.transform, "Chest", typeof(ChestController), typeof(SkeletonGraphic)).GetComponent<ChestController>();
 		Button(chest.transform, "ActioveChestButton", "DAILY CHEST");
 		Text(chest.transform, "ChestText");
@@ -205,7 +203,7 @@ public static class Scene
 		Wire(gm, uiCamera, canvas.gameObject);
 	}
 
-	// The player's and the AI's snake head: the snake's own sprite, eyes, helmet and portal gun.
+	// The player's and the AI's snake head: the snake's own sprite, eyes, helmet, portal gun and minimap marker.
 	static GameObject Head(Transform parent, params Type[] more)
 	{
 		var head = parent == null ? Prefab("AISnake") : Go(parent, "Head");
@@ -215,6 +213,7 @@ public static class Scene
 		Sprite(head.transform, "Sprite");
 		foreach (var n in new[] { "PupilLeft", "PupilLeftPivot", "PupilRight", "PupilRightPivot", "GunParticle" }) Go(head.transform, n);
 		Sprite(head.transform, "HelmetSprite");
+		Set(Go(head.transform, "MiniMapItem", typeof(MeshRenderer), typeof(MiniMapItem)).GetComponent<MiniMapItem>(), "targetTransform", head.transform);
 		return head;
 	}
 
@@ -234,7 +233,7 @@ public static class Scene
 		Go(t, "TouchArea", typeof(OneHandController));
 		Button(t, "LeaveMatchButton", "EXIT", manager, "LeavGame");
 		var buttons = Go(t, "ButtonsPanel").transform;
-		Go(Go(buttons, "LeftSideHolder").transform, "Joystick", typeof(JoystickController), typeof(Image));
+		Text(Go(Go(buttons, "LeftSideHolder").transform, "Joystick", typeof(JoystickController), typeof(Image)).transform, "Text", "JOYSTICK");
 		var right = Go(buttons, "RightSideHolder").transform;
 		Text(Go(right, "RunButton", typeof(EventTrigger), typeof(Image)).transform, "Text", "RUN");
 		var portal = Go(right, "PortalButton", typeof(EventTrigger), typeof(Image), typeof(LoadingIndicator));

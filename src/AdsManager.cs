@@ -8,21 +8,21 @@ using UnityEngine.Advertisements;
 [Serializable]
 public class AdsManager
 {
-	[SerializeField] private string gameId = "";
-	[SerializeField] private bool testMode = true;
+    [SerializeField] private string gameId = "";
+    [SerializeField] private bool testMode = true;
 
-	public void Init()
-	{
-		Advertisement.Initialize(gameId, testMode);
-	}
+    public void Init()
+    {
+        Advertisement.Initialize(gameId, testMode);
+    }
 
-	public void Show(string placement)
-	{
-		if (!Advertisement.IsReady(placement))
-		{
-			Debug.Log("Ad not ready: " + placement);
-			return;
-		}
-		Advertisement.Show(placement, new ShowOptions { resultCallback = result => Debug.Log("Ad " + placement + ": " + result) });
-	}
+    public void Show(string placement)
+    {
+        if (!Advertisement.IsReady(placement))
+        {
+            Debug.Log("Ad not ready: " + placement);
+            return;
+        }
+        Advertisement.Show(placement, new ShowOptions { resultCallback = result => Debug.Log("Ad " + placement + ": " + result) });
+    }
 }

@@ -6,28 +6,28 @@ using UnityEngine;
 /// </summary>
 public class BleedBehavior : MonoBehaviour
 {
-	[SerializeField] private SpriteRenderer headSprite;
-	[SerializeField] private Color bleedColor = Color.red;
-	[SerializeField] private float pulseSpeed = 4f;
+    [SerializeField] private SpriteRenderer headSprite;
+    [SerializeField] private Color bleedColor = Color.red;
+    [SerializeField] private float pulseSpeed = 4f;
 
-	private Color headColor;
-	private bool isBleeding;
+    private Color headColor;
+    private bool isBleeding;
 
-	public void SetBleeding(bool isBleeding)
-	{
-		if (this.isBleeding == isBleeding)
-			return;
+    public void SetBleeding(bool isBleeding)
+    {
+        if (this.isBleeding == isBleeding)
+            return;
 
-		this.isBleeding = isBleeding;
-		if (isBleeding)
-			headColor = headSprite.color;
-		else
-			headSprite.color = headColor;
-	}
+        this.isBleeding = isBleeding;
+        if (isBleeding)
+            headColor = headSprite.color;
+        else
+            headSprite.color = headColor;
+    }
 
-	private void Update()
-	{
-		if (isBleeding)
-			headSprite.color = Color.Lerp(headColor, bleedColor, Mathf.PingPong(Time.time * pulseSpeed, 1f));
-	}
+    private void Update()
+    {
+        if (isBleeding)
+            headSprite.color = Color.Lerp(headColor, bleedColor, Mathf.PingPong(Time.time * pulseSpeed, 1f));
+    }
 }

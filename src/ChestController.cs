@@ -128,7 +128,9 @@ public class ChestController : MonoBehaviour
     {
         while (!IsActive)
         {
-            UpdateChestTimer(GetLastChestSeconds());
+            long ticks = GetLastChestSeconds();
+            if (ticks >= chestWaitingSeconds * 10000000L) SetActiveChest(true);
+            else UpdateChestTimer(ticks);
             yield return Yielders.Get(1f); 
         }
     }

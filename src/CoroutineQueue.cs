@@ -9,38 +9,38 @@ using UnityEngine;
 /// </summary>
 public class CoroutineQueue
 {
-	private readonly int maxActive;
-	private readonly MonoBehaviour owner;
-	private readonly Func<IEnumerator, Coroutine> start;
-	private readonly Queue<IEnumerator> waiting = new Queue<IEnumerator>();
-	private int active;
+    private readonly int maxActive;
+    private readonly MonoBehaviour owner;
+    private readonly Func<IEnumerator, Coroutine> start;
+    private readonly Queue<IEnumerator> waiting = new Queue<IEnumerator>();
+    private int active;
 
-	public CoroutineQueue(int maxActive, MonoBehaviour owner, Func<IEnumerator, Coroutine> start)
-	{
-		this.maxActive = maxActive;
-		this.owner = owner;
-		this.start = start;
-	}
+    public CoroutineQueue(int maxActive, MonoBehaviour owner, Func<IEnumerator, Coroutine> start)
+    {
+        this.maxActive = maxActive;
+        this.owner = owner;
+        this.start = start;
+    }
 
-	public void Run(IEnumerator coroutine)
-	{
-		// A destroyed owner can no longer run coroutines.
-		if (owner == null)
-			return;
+    public void Run(IEnumerator coroutine)
+    {
+        // A destroyed owner can no longer run coroutines.
+        if (owner == null)
+            return;
 
-		if (active < maxActive)
-			start(runInQueue(coroutine));
-		else
-			waiting.Enqueue(coroutine);
-	}
+        if (active < maxActive)
+            start(runInQueue(coroutine));
+        else
+            waiting.Enqueue(coroutine);
+    }
 
-	private IEnumerator runInQueue(IEnumerator coroutine)
-	{
-		active++;
-		yield return coroutine;
-		active--;
+    private IEnumerator runInQueue(IEnumerator coroutine)
+    {
+        active++;
+        yield return coroutine;
+        active--;
 
-		if (waiting.Count > 0)
-			Run(waiting.Dequeue());
-	}
+        if (waiting.Count > 0)
+            Run(waiting.Dequeue());
+    }
 }

@@ -6,11 +6,11 @@ using UnityEngine.UI;
 /// </summary>
 public class GameTimer : MonoBehaviour
 {
-	[SerializeField] private Text timerText;
+    [SerializeField] private Text timerText;
 
-	public void SetTime(float seconds)
-	{
-		int time = Mathf.CeilToInt(Mathf.Max(seconds, 0f));
-		timerText.text = string.Format("{0}:{1:00}", time / 60, time % 60);
-	}
+    public void SetTime(float seconds)
+    {
+        int time = Mathf.CeilToInt(Mathf.Max(seconds, 0f));
+        timerText.text = string.Format("{0}:{1:00}", time / 60, time % 60);
+    }
 }

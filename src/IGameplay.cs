@@ -3,9 +3,9 @@
 /// </summary>
 public interface IGameplay
 {
-	void Play();
+    void Play();
 
-	void Replay();
+    void Replay();
 
-	void GameOver();
+    void GameOver();
 }

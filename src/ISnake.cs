@@ -3,12 +3,12 @@
 /// </summary>
 public interface ISnake
 {
-	/// <param name="isRemote"> true for a copy of a snake that another client owns </param>
-	void Init(PhotonView view, string id, int index, string skinID, bool isRemote, bool isBoosted);
+    /// <param name="isRemote"> true for a copy of a snake that another client owns </param>
+    void Init(PhotonView view, string id, int index, string skinID, bool isRemote, bool isBoosted);
 
-	void OnDie();
+    void OnDie();
 
-	void OnTrigger(string colTag, int orbFactor = 0);
+    void OnTrigger(string colTag, int orbFactor = 0);
 
-	void ChangeMovementState(SnakeController.MovementState state);
+    void ChangeMovementState(SnakeController.MovementState state);
 }

@@ -3,6 +3,6 @@
 /// </summary>
 public interface IView
 {
-	void Open();
-	void Close();
+    void Open();
+    void Close();
 }

@@ -8,35 +8,35 @@ using UnityEngine.UI;
 /// </summary>
 public class LeaveGamePopUp : MonoBehaviour
 {
-	[SerializeField] private Text reasonText;
-	[SerializeField] private Text rankText;
-	[SerializeField] private Text eliminationsText;
-	[SerializeField] private Text coinsText;
-	[SerializeField] private Button doubleCoinsButton;
+    [SerializeField] private Text reasonText;
+    [SerializeField] private Text rankText;
+    [SerializeField] private Text eliminationsText;
+    [SerializeField] private Text coinsText;
+    [SerializeField] private Button doubleCoinsButton;
 
-	private EconomyManager economy;
-	private int wonCoins;
+    private EconomyManager economy;
+    private int wonCoins;
 
-	private void Awake()
-	{
-		doubleCoinsButton.onClick.AddListener(DoubleCoins);
-	}
+    private void Awake()
+    {
+        doubleCoinsButton.onClick.AddListener(DoubleCoins);
+    }
 
-	public void Setup(EconomyManager economy, string reason, int rank, int eliminations, int wonCoins)
-	{
-		this.economy = economy;
-		this.wonCoins = wonCoins;
-		reasonText.text = reason;
-		rankText.text = "RANK #" + rank;
-		eliminationsText.text = "ELIMINATIONS " + eliminations;
-		coinsText.text = "+" + wonCoins;
-	}
+    public void Setup(EconomyManager economy, string reason, int rank, int eliminations, int wonCoins)
+    {
+        this.economy = economy;
+        this.wonCoins = wonCoins;
+        reasonText.text = reason;
+        rankText.text = "RANK #" + rank;
+        eliminationsText.text = "ELIMINATIONS " + eliminations;
+        coinsText.text = "+" + wonCoins;
+    }
 
-	private void DoubleCoins()
-	{
-		economy.ShowAd();
-		economy.AddCoinsForTransition(wonCoins);
-		coinsText.text = "+" + wonCoins * 2;
-		doubleCoinsButton.gameObject.SetActive(false);
-	}
+    private void DoubleCoins()
+    {
+        economy.ShowAd();
+        economy.AddCoinsForTransition(wonCoins);
+        coinsText.text = "+" + wonCoins * 2;
+        doubleCoinsButton.gameObject.SetActive(false);
+    }
 }

@@ -329,12 +329,12 @@ public class OrbsNetworkManager : Photon.MonoBehaviour
                 // storm, all inner layers do too and the scan stops.
                 if (distanceBetweenLayers * (i + 1) >= rad)
                 {
-                    for (var j = 0; j < orderedOrbs[i].Count; j++)
+                    for (var j = orderedOrbs[i].Count - 1; j >= 0; j--)
                     {
                         if (orderedOrbs[i][j].Distance >= rad)
                         {
-                            // Deletion only sends an RPC; the orb leaves the list when RemoveOrb
-                            // runs, so the list isn't changed during this loop.
+                            // The sender runs its own RemoveOrb RPC at once, which takes the orb
+                            // out of this list, so the list is walked from its end.
                             DeleteOrb(orderedOrbs[i][j]);
                         }
                     }

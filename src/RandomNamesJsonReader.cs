@@ -8,20 +8,20 @@ using UnityEngine;
 /// </summary>
 public class RandomNamesJsonReader
 {
-	private const string NamesPath = "AINames";
+    private const string NamesPath = "AINames";
 
-	public string[] Names { get; private set; }
+    public string[] Names { get; private set; }
 
-	public RandomNamesJsonReader(int count)
-	{
-		List<string> names = JsonConvert.DeserializeObject<List<string>>(Resources.Load<TextAsset>(NamesPath).text);
-		Names = new string[count];
+    public RandomNamesJsonReader(int count)
+    {
+        List<string> names = JsonConvert.DeserializeObject<List<string>>(Resources.Load<TextAsset>(NamesPath).text);
+        Names = new string[count];
 
-		for (int i = 0; i < count && names.Count > 0; i++)
-		{
-			int index = Random.Range(0, names.Count);
-			Names[i] = names[index];
-			names.RemoveAt(index);
-		}
-	}
+        for (int i = 0; i < count && names.Count > 0; i++)
+        {
+            int index = Random.Range(0, names.Count);
+            Names[i] = names[index];
+            names.RemoveAt(index);
+        }
+    }
 }

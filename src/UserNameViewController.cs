@@ -7,35 +7,35 @@ using UnityEngine.UI;
 /// </summary>
 public class UserNameViewController : MonoBehaviour, IView
 {
-	[SerializeField] private GameUIManager uiManager;
-	[SerializeField] private InputField nameInput;
-	[SerializeField] private Text hintText;
+    [SerializeField] private GameUIManager uiManager;
+    [SerializeField] private InputField nameInput;
+    [SerializeField] private Text hintText;
 
-	public void Open()
-	{
-		gameObject.SetActive(true);
-		nameInput.text = GameManager.Instance.GameData.userName ?? string.Empty;
-		hintText.text = "ENTER YOUR NAME";
-	}
+    public void Open()
+    {
+        gameObject.SetActive(true);
+        nameInput.text = GameManager.Instance.GameData.userName ?? string.Empty;
+        hintText.text = "ENTER YOUR NAME";
+    }
 
-	public void Close()
-	{
-		gameObject.SetActive(false);
-	}
+    public void Close()
+    {
+        gameObject.SetActive(false);
+    }
 
-	public void ConfirmName()
-	{
-		GameManager.Instance.AudioManager.PlayClickSound();
-		string name = nameInput.text?.Trim();
-		if (string.IsNullOrEmpty(name))
-		{
-			hintText.text = "THE NAME CAN'T BE EMPTY";
-			return;
-		}
+    public void ConfirmName()
+    {
+        GameManager.Instance.AudioManager.PlayClickSound();
+        string name = nameInput.text?.Trim();
+        if (string.IsNullOrEmpty(name))
+        {
+            hintText.text = "THE NAME CAN'T BE EMPTY";
+            return;
+        }
 
-		SaveGameManager.SaveData data = GameManager.Instance.GameData;
-		data.userName = name;
-		GameManager.Instance.SetGameData(data);
-		uiManager.OpenMainMenu();
-	}
+        SaveGameManager.SaveData data = GameManager.Instance.GameData;
+        data.userName = name;
+        GameManager.Instance.SetGameData(data);
+        uiManager.OpenMainMenu();
+    }
 }

@@ -7,20 +7,20 @@ using UnityEngine;
 /// </summary>
 public static class Yielders
 {
-	private static readonly Dictionary<float, WaitForSeconds> waits = new Dictionary<float, WaitForSeconds>();
+    private static readonly Dictionary<float, WaitForSeconds> waits = new Dictionary<float, WaitForSeconds>();
 
-	public static WaitForEndOfFrame EndOfFrame { get; } = new WaitForEndOfFrame();
+    public static WaitForEndOfFrame EndOfFrame { get; } = new WaitForEndOfFrame();
 
-	public static WaitForFixedUpdate FixedUpdate { get; } = new WaitForFixedUpdate();
+    public static WaitForFixedUpdate FixedUpdate { get; } = new WaitForFixedUpdate();
 
-	public static WaitForSeconds Get(float seconds)
-	{
-		WaitForSeconds wait;
-		if (!waits.TryGetValue(seconds, out wait))
-		{
-			wait = new WaitForSeconds(seconds);
-			waits.Add(seconds, wait);
-		}
-		return wait;
-	}
+    public static WaitForSeconds Get(float seconds)
+    {
+        WaitForSeconds wait;
+        if (!waits.TryGetValue(seconds, out wait))
+        {
+            wait = new WaitForSeconds(seconds);
+            waits.Add(seconds, wait);
+        }
+        return wait;
+    }
 }

@@ -1,4 +1,4 @@
-// One short test a job of PLAN.md's list, through the example's scene and frame loop.
+// One short test a job of the game (README), through the example's scene and frame loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,12 +90,12 @@ public class JobTests
 		Click(Menu + "SettingsButton");
 		Assert.Equal("SOUND: OFF", Text("Canvas/Settings/SoundText"));
 		Assert.Equal("LEFT HANDED", Text("Canvas/Settings/HandText"));
-		Assert.DoesNotContain("[audio]", Log.ToString());
 
-		// Left-handed, the buttons' holders swap sides in the match.
+		// Left-handed, the buttons' holders swap sides in the match; the sound stays off.
 		Click("Canvas/Settings/BackButton");
 		Play();
 		Assert.Equal("RightSideHolder", Go(UI + "ButtonsPanel").transform.GetChild(0).name);
+		Assert.DoesNotContain("[audio]", Log.ToString());
 	}
 
 	[Fact]
@@ -361,6 +361,8 @@ public class JobTests
 		Until(() => !killer.gameObject.activeInHierarchy, 3, "the killer gone");
 		Run(0.1f);
 		Assert.Contains(GM.MatchInfo.GetTopSnakes(3), s => Flat(camera.position, s.transform.position) < 2.5f);
+		// The snakes alive still count down while the match is watched.
+		Until(() => Text(UI + "PlayerRank") == "SNAKES: " + GM.MatchInfo.GetAliveSnakesCount(), 1, "the count of the living");
 	}
 
 	[Fact]
@@ -469,6 +471,9 @@ public class JobTests
 		Assert.InRange(map.orthographicSize, Storm.CurrentRadius, Storm.CurrentRadius + 0.1f);
 		Assert.Same(map.targetTexture, Get<RawImage>(UI + "MiniMapImage").texture);
 		Assert.Equal("Ping 0 none, FPS 33.3 ms (30 fps)", Text(UI + "Ping"));
+		// The snake's marker follows its head above the arena.
+		var head = Player.transform.position;
+		Assert.Equal(new Vector3(head.x, 2, head.z), Go("Bob1/Head/MiniMapItem").transform.position);
 	}
 
 	[Fact]

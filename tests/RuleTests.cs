@@ -1,5 +1,5 @@
 // The rules the jobs rest on, related cases grouped: ranks, the purse, the save file, the chest, spawn points, the
-// pools, the orb field, the loading bar, collisions, portals and the store's refusals.
+// pools, the orb field, the loading bar, collisions, portals, the store's refusals and a lost connection.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -119,8 +119,9 @@ public class RuleTests
 		var controller = Get<ChestController>(Menu + "Chest");
 		Assert.False(controller.CheckChest());
 		Assert.Matches("^00:01:(29|30)$", Text(chest + "ChestText"));
+		// With the menu open, the countdown turns to OPEN! when its day runs out.
 		PlayerPrefs.SetString("CHE$TLastTime", DateTime.Now.AddDays(-1).AddSeconds(-1).Ticks.ToString());
-		Assert.True(controller.CheckChest());
+		Run(1.1f);
 		Assert.Equal("OPEN!", Text(chest + "ChestText"));
 	}
 
@@ -198,11 +199,13 @@ public class RuleTests
 		MatchTime(1);
 		Play();
 		Until(() => Storm.CurrentRadius == 5, 5, "the ring at its minimum");
-		OrbController inside = Orb(3, 0), near = Orb(7, 0), far = Orb(0, 30);
-		// Each sweep (every 0.5 s) passes over the orb after one it removes, so a crowded layer takes a few; a swept
-		// orb may be on the field again elsewhere, taken from the pool.
+		OrbController inside = Orb(3, 0), near = Orb(7, 0), next = Orb(0, 7), far = Orb(0, 30);
+		// One sweep (every 0.5 s) takes them all, the two side by side in one layer too; a swept orb may be on the
+		// field again elsewhere, taken from the pool.
 		bool Stays(OrbController orb, Vector3 at) => orb.gameObject.activeSelf && Flat(orb.transform.position, at) < 1e-3f;
-		Until(() => !Stays(near, new Vector3(7, 0, 0)) && !Stays(far, new Vector3(0, 0, 30)), 6, "the orbs 2 and 25 units outside the ring swept");
+		Until(() => !Stays(near, new Vector3(7, 0, 0)) || !Stays(next, new Vector3(0, 0, 7)), 1, "a sweep");
+		Assert.False(Stays(near, new Vector3(7, 0, 0)) || Stays(next, new Vector3(0, 0, 7)), "an orb 2 units outside the ring stays");
+		Assert.False(Stays(far, new Vector3(0, 0, 30)), "an orb 25 units outside the ring stays");
 		Assert.True(inside.gameObject.activeSelf);
 
 		var pool = GM.PoolManager.Orb;
@@ -319,6 +322,11 @@ public class RuleTests
 		Place(head, outward * (Storm.CurrentRadius - 5), outward);
 		Aim(outward * Storm.CurrentRadius - (head.forward - head.right / 2).normalized * 15);
 		Assert.Empty(Object.FindObjectsOfType<Portal>());
+		// The pointer comes back onto the button to press it: the shot is no longer cancelled.
+		Down(button);
+		Run(0.3f);
+		Up(button);
+		Assert.NotEmpty(Object.FindObjectsOfType<Portal>());
 	}
 
 	[Fact]
@@ -384,5 +392,30 @@ public class RuleTests
 		Assert.Equal(75, Coins);
 		Click(Kid(skins, 1));
 		Assert.Equal("SKIN: OCEAN  HELMET: CAP", Text("Canvas/Store/CurrentText"));
+	}
+
+	[Fact]
+	public void LostConnection_TheLostRoomsObjectsGoWithANewMatch_ADropInTheCountdownCancelsTheOnlineGame()
+	{
+		Named();
+		Play(online: true);
+		PhotonNetwork.DropConnection();
+		EngineLoop.Step();
+		Click(UI + "ConnectionFailedPopup/ExitButton");
+		Click(UI + "LeaveMatchButton");
+		Until(() => Shown(Menu + "PlayOnlineButton"), 2, "the menu");
+		Play(online: true);
+		Assert.Single(Object.FindObjectsOfType<StormManager>());
+		Until(() => Text(UI + "Timer/TimerText") != "", 3, "the timer");
+		Assert.Equal("1:30", Text(UI + "Timer/TimerText"));
+		Click(UI + "LeaveMatchButton");
+		Until(() => Shown(Menu + "PlayOnlineButton"), 2, "the menu");
+
+		Click(Menu + "PlayOnlineButton");
+		Until(() => Shown("Canvas/Waiting/TimerPanel"), 3, "the countdown");
+		PhotonNetwork.DropConnection();
+		Assert.Contains("Cancle Online game.", Log.ToString());
+		Click("Canvas/Waiting/CancelButton");
+		Play(online: true);
 	}
 }

@@ -51,7 +51,12 @@ public static class PhotonNetwork
 	public static int GetPing() => connected && !offline ? 50 : 0;
 	public static RoomInfo[] GetRoomList() => new RoomInfo[0];
 
-	public static bool ConnectUsingSettings(string gameVersion) => Dial("ConnectUsingSettings");
+	public static bool ConnectUsingSettings(string gameVersion)
+	{
+		// A new connection, unlike Reconnect, leaves for good a room whose connection was lost: its objects go too.
+		if (!offline && state == State.Disconnected) DestroySpawned();
+		return Dial("ConnectUsingSettings");
+	}
 	public static bool Reconnect() => Dial("Reconnect");
 
 	public static void Disconnect()
@@ -61,10 +66,15 @@ public static class PhotonNetwork
 		offline = false;
 		pending.Clear();
 		Leave();
-		// Leaving the room destroys what was instantiated over the network, as PUN cleans up on leaving.
+		DestroySpawned();
+		Later(1, () => Send("OnDisconnectedFromPhoton"));
+	}
+
+	// Leaving the room destroys what was instantiated over the network, as PUN cleans up on leaving.
+	static void DestroySpawned()
+	{
 		foreach (var go in spawned) if (go != null) UnityEngine.Object.Destroy(go);
 		spawned.Clear();
-		Later(1, () => Send("OnDisconnectedFromPhoton"));
 	}
 
 	/// <summary>The stand-in's host hook (the start's `drop` command): the connection to the server is lost.</summary>

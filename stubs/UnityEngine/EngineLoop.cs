@@ -32,6 +32,7 @@ namespace UnityEngine
 		static int stale;
 		static Vector2 pointer;
 		static GameObject dragged;
+		static GameObject over;
 
 		public static void LoadScene(Action build)
 		{
@@ -103,6 +104,7 @@ namespace UnityEngine
 			time = fixedTime = Time.now = 0; frame = 0; delta = 0; stale = 0;
 			FrameTime = 1f / 30; Time.fixedDeltaTime = 0.02f;
 			pointer = default; dragged = null;
+			over = null;
 			Physics.Clear();
 			PlayerPrefs.Forget();
 		}
@@ -118,6 +120,8 @@ namespace UnityEngine
 		{
 			if (go is null) return;
 			pointer = go.transform.position;
+			// The pointer comes onto the object before it presses it.
+			if (!ReferenceEquals(over, go)) PointerEnter(go);
 			Fire<IPointerDownHandler>(go, (h, d) => h.OnPointerDown(d), default);
 		}
 		public static void PointerUp(GameObject go)
@@ -125,8 +129,8 @@ namespace UnityEngine
 			Fire<IPointerUpHandler>(go, (h, d) => h.OnPointerUp(d), default);
 			if (go is object && ReferenceEquals(dragged, go)) { dragged = null; Fire<IEndDragHandler>(go, (h, d) => h.OnEndDrag(d), default); }
 		}
-		public static void PointerEnter(GameObject go) => Fire<IPointerEnterHandler>(go, (h, d) => h.OnPointerEnter(d), default);
-		public static void PointerExit(GameObject go) => Fire<IPointerExitHandler>(go, (h, d) => h.OnPointerExit(d), default);
+		public static void PointerEnter(GameObject go) { over = go; Fire<IPointerEnterHandler>(go, (h, d) => h.OnPointerEnter(d), default); }
+		public static void PointerExit(GameObject go) { over = null; Fire<IPointerExitHandler>(go, (h, d) => h.OnPointerExit(d), default); }
 		public static void Drag(GameObject go, Vector2 screenPos)
 		{
 			var step = screenPos - pointer;

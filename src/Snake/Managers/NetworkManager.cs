@@ -141,6 +141,7 @@ namespace Snake.Managers
             Debug.Log("Connected to the room");
 
             isOfflineGameStarted = isOffline;
+            isWaitingForPlayers = !PhotonNetwork.offlineMode;
 
             if (OnRoomJoined != null)
                 OnRoomJoined();
@@ -255,6 +256,7 @@ namespace Snake.Managers
                 OnGameJoined();
             }
             isTimerStarted = false;
+            isWaitingForPlayers = false;
 
         }
 

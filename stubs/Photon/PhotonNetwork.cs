@@ -17,7 +17,6 @@ public static class PhotonNetwork
 	static readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
 	static readonly PhotonPlayer local = new PhotonPlayer();
 	static readonly List<GameObject> spawned = new List<GameObject>();
-	static int lastViewID;
 
 	public static int sendRate = 20, sendRateOnSerialize = 10;
 	public static bool autoJoinLobby = true, automaticallySyncScene;
@@ -118,7 +117,6 @@ public static class PhotonNetwork
 		var copy = UnityEngine.Object.Instantiate(prefab, position, rotation);
 		foreach (var view in copy.GetComponentsInChildren<PhotonView>(true))
 		{
-			view.viewID = ++lastViewID;
 			view.ownerId = ownerId;
 		}
 		spawned.Add(copy);

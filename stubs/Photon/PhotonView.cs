@@ -28,7 +28,6 @@ namespace Photon
 
 public class PhotonView : MonoBehaviour
 {
-	public int viewID;
 	public int ownerId;
 
 	static readonly Dictionary<Type, MethodInfo[]> rpcMethods = new Dictionary<Type, MethodInfo[]>();

@@ -26,7 +26,7 @@ namespace Spine
 		{
 			var track = Track(trackIndex);
 			track.Clear();
-			var entry = new TrackEntry(animationName, loop);
+			var entry = new TrackEntry(loop);
 			track.Add(entry);
 			return entry;
 		}
@@ -35,7 +35,7 @@ namespace Spine
 		public TrackEntry AddAnimation(int trackIndex, string animationName, bool loop, float delay)
 		{
 			var track = Track(trackIndex);
-			var entry = new TrackEntry(animationName, loop);
+			var entry = new TrackEntry(loop);
 			if (track.Count == 0) entry.time = -Math.Max(delay, 0);
 			else
 			{
@@ -68,13 +68,11 @@ namespace Spine
 
 	public class TrackEntry
 	{
-		internal readonly string animationName;
 		internal readonly bool loop;
 		internal float time, delay;
 
-		internal TrackEntry(string animationName, bool loop)
+		internal TrackEntry(bool loop)
 		{
-			this.animationName = animationName;
 			this.loop = loop;
 		}
 

@@ -31,7 +31,6 @@ namespace UnityEngine
 		static bool inFixed;
 		static int stale;
 		static Vector2 pointer;
-		static GameObject dragged;
 		static GameObject over;
 
 		public static void LoadScene(Action build)
@@ -103,7 +102,7 @@ namespace UnityEngine
 			onFrame.Clear(); onFixed.Clear(); onEnd.Clear();
 			time = fixedTime = Time.now = 0; frame = 0; delta = 0; stale = 0;
 			FrameTime = 1f / 30; Time.fixedDeltaTime = 0.02f;
-			pointer = default; dragged = null;
+			pointer = default;
 			over = null;
 			Physics.Clear();
 			PlayerPrefs.Forget();
@@ -114,7 +113,7 @@ namespace UnityEngine
 		{
 			PointerDown(go);
 			PointerUp(go);
-			Fire<IPointerClickHandler>(go, (h, d) => h.OnPointerClick(d), default);
+			Fire<IPointerClickHandler>(go, (h, d) => h.OnPointerClick(d));
 		}
 		public static void PointerDown(GameObject go)
 		{
@@ -122,21 +121,18 @@ namespace UnityEngine
 			pointer = go.transform.position;
 			// The pointer comes onto the object before it presses it.
 			if (!ReferenceEquals(over, go)) PointerEnter(go);
-			Fire<IPointerDownHandler>(go, (h, d) => h.OnPointerDown(d), default);
+			Fire<IPointerDownHandler>(go, (h, d) => h.OnPointerDown(d));
 		}
 		public static void PointerUp(GameObject go)
 		{
-			Fire<IPointerUpHandler>(go, (h, d) => h.OnPointerUp(d), default);
-			if (go is object && ReferenceEquals(dragged, go)) { dragged = null; Fire<IEndDragHandler>(go, (h, d) => h.OnEndDrag(d), default); }
+			Fire<IPointerUpHandler>(go, (h, d) => h.OnPointerUp(d));
 		}
-		public static void PointerEnter(GameObject go) { over = go; Fire<IPointerEnterHandler>(go, (h, d) => h.OnPointerEnter(d), default); }
-		public static void PointerExit(GameObject go) { over = null; Fire<IPointerExitHandler>(go, (h, d) => h.OnPointerExit(d), default); }
+		public static void PointerEnter(GameObject go) { over = go; Fire<IPointerEnterHandler>(go, (h, d) => h.OnPointerEnter(d)); }
+		public static void PointerExit(GameObject go) { over = null; Fire<IPointerExitHandler>(go, (h, d) => h.OnPointerExit(d)); }
 		public static void Drag(GameObject go, Vector2 screenPos)
 		{
-			var step = screenPos - pointer;
 			pointer = screenPos;
-			if (!ReferenceEquals(dragged, go)) { dragged = go; Fire<IBeginDragHandler>(go, (h, d) => h.OnBeginDrag(d), step); }
-			Fire<IDragHandler>(go, (h, d) => h.OnDrag(d), step);
+			Fire<IDragHandler>(go, (h, d) => h.OnDrag(d));
 		}
 		public static void Type(GameObject go, string text)
 		{
@@ -146,10 +142,10 @@ namespace UnityEngine
 		}
 		public static void SetAxis(string name, float value) => axes[name] = value;
 
-		static void Fire<T>(GameObject go, Action<T, PointerEventData> call, Vector2 step) where T : class
+		static void Fire<T>(GameObject go, Action<T, PointerEventData> call) where T : class
 		{
 			if (go is null || !go.activeInHierarchy) return;
-			var data = new PointerEventData { position = pointer, delta = step };
+			var data = new PointerEventData { position = pointer };
 			for (var t = go.transform; !(t is null); t = t.p)
 			{
 				var hs = t.gameObject.comps.Where(c => c is T && c is MonoBehaviour mb && mb.live).ToArray();
@@ -318,7 +314,7 @@ namespace UnityEngine
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");
 			if (!mb.gameObject.activeInHierarchy) { Debug.LogError("Coroutine couldn't be started because the game object '" + mb.name + "' is inactive!"); return null; }
-			var c = new Coroutine { owner = mb, root = routine };
+			var c = new Coroutine { owner = mb };
 			c.stack.Push(routine);
 			(mb.routines ??= new HashSet<Coroutine>()).Add(c);
 			Advance(c);
@@ -369,7 +365,7 @@ namespace UnityEngine
 		public static float GetAxis(string axisName) => EngineLoop.axes.TryGetValue(axisName, out var v) ? v : 0;
 	}
 
-	public enum RuntimePlatform { OSXPlayer, WindowsPlayer, IPhonePlayer, Android, LinuxPlayer }
+	public enum RuntimePlatform { OSXPlayer, WindowsPlayer, IPhonePlayer, LinuxPlayer }
 
 	public static class Application
 	{

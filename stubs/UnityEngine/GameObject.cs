@@ -31,7 +31,6 @@ namespace UnityEngine
 			self = value;
 			if (was != activeInHierarchy) EngineLoop.Refresh(this);
 		}
-		public bool CompareTag(string tag) => this.tag == tag;
 		public static GameObject Find(string name) => EngineLoop.Find(name);
 
 		internal void Attach(Component c) { c.go = this; c.tr = transform; comps.Add(c); }
@@ -62,7 +61,6 @@ namespace UnityEngine
 		public string tag { get => go.tag; set => go.tag = value; }
 		public bool CompareTag(string tag) => go.tag == tag;
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public Component GetComponent(Type type) => go.GetComponent(type);
 		public T[] GetComponents<T>() => go.GetComponents<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
 	}
@@ -84,7 +82,6 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
 		public void StopCoroutine(Coroutine routine) { if (routine?.owner == this) EngineLoop.Finish(routine); }
-		public void StopCoroutine(IEnumerator routine) { var c = routines?.FirstOrDefault(r => r.root == routine); if (c != null) EngineLoop.Finish(c); }
 		public void StopAllCoroutines()
 		{
 			if (routines == null) return;
@@ -97,7 +94,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
 		internal long mark;

@@ -36,22 +36,19 @@ namespace UnityEngine
 		public static T FindObjectOfType<T>() where T : Object => EngineLoop.Live<T>().FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => EngineLoop.Live<T>().ToArray();
 
-		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, default);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null, default);
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent, worldPositionStays, null, default);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, false, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, position, rotation);
+		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null, default);
+		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, null, default);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, position, rotation);
 	}
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 		public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+	public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } }
 	public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 	public sealed class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
@@ -99,7 +96,7 @@ namespace UnityEngine
 
 	static class Cloner
 	{
-		internal static Object Clone(Object original, Transform parent, bool world, Vector3? position, Quaternion rotation)
+		internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion rotation)
 		{
 			if (original is null) throw new ArgumentException("The Object you want to instantiate is null.");
 			var src = original as GameObject ?? (original as Component)?.gameObject;
@@ -115,12 +112,11 @@ namespace UnityEngine
 			foreach (var kv in map) if (kv.Key is Component c && !(c is Transform)) Copy(c, kv.Value, map);
 			root.name = src.name + "(Clone)";
 			Transform t = root.transform, st = src.transform;
-			if (parent is null || world || position.HasValue) { t.lp = st.position; t.lr = st.rotation; }
+			if (parent is null) { t.lp = st.position; t.lr = st.rotation; }
 			if (position.HasValue) { t.lp = position.Value; t.lr = rotation; }
 			if (!(parent is null))
 			{
-				if (world || position.HasValue) { var p = t.lp; var r = t.lr; t.Link(parent); t.position = p; t.rotation = r; }
-				else t.Link(parent);
+				t.Link(parent);
 			}
 			if (parent is null || !parent.gameObject.asset) EngineLoop.Enter(root);
 			return original is GameObject ? root : map[original];
@@ -173,5 +169,5 @@ namespace UnityEngine
 namespace UnityEngine.Serialization
 {
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public sealed class FormerlySerializedAsAttribute : Attribute { public FormerlySerializedAsAttribute(string oldName) { } }
+	public sealed class FormerlySerializedAsAttribute : Attribute { }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics (UnityEngine): sphere, box and mesh colliders, Rigidbody, Physics.OverlapSphere and
+// Stand-in for Unity's physics (UnityEngine): sphere and mesh colliders, Rigidbody, Physics.OverlapSphere and
 // Physics.Raycast with layer masks, and the trigger messages. There are no dynamics: bodies move by their transforms.
 // The enabled colliders of active objects sit in a uniform grid over the x–z plane, kept up to date from the
 // transforms that moved; queries and trigger checks test the candidates at their current place.
@@ -52,58 +52,6 @@ namespace UnityEngine
 			if (t < 0 || t > max) return false;
 			var p = o + d * t;
 			hit = new RaycastHit { point = p, normal = (p - c) / r, distance = t, collider = this };
-			return true;
-		}
-	}
-
-	public class BoxCollider : Collider
-	{
-		[SerializeField] Vector3 m_Center, m_Size = Vector3.one;
-		public Vector3 center { get => m_Center; set { m_Center = value; Physics.Moved(tr); } }
-		public Vector3 size { get => m_Size; set { m_Size = value; Physics.Moved(tr); } }
-		Vector3 H => Vector3.Scale(size, tr.lossyScale) / 2;
-		internal Vector3 Ext
-		{
-			get { var q = tr.rotation; var h = H; return Abs(q * new Vector3(h.x, 0, 0)) + Abs(q * new Vector3(0, h.y, 0)) + Abs(q * new Vector3(0, 0, h.z)); }
-		}
-		static Vector3 Abs(Vector3 v) => new Vector3(Mathf.Abs(v.x), Mathf.Abs(v.y), Mathf.Abs(v.z));
-		internal override bool Flat(out float x0, out float z0, out float x1, out float z1)
-		{
-			Vector3 c = tr.TransformPoint(center), e = Ext;
-			x0 = c.x - e.x; x1 = c.x + e.x; z0 = c.z - e.z; z1 = c.z + e.z;
-			return true;
-		}
-		internal override bool Sphere(Vector3 c, float r)
-		{
-			Vector3 l = Quaternion.Inverse(tr.rotation) * (c - tr.TransformPoint(center)), h = H;
-			var k = new Vector3(Mathf.Clamp(l.x, -h.x, h.x), Mathf.Clamp(l.y, -h.y, h.y), Mathf.Clamp(l.z, -h.z, h.z));
-			return (l - k).sqrMagnitude <= r * r;
-		}
-		internal bool Outside(MeshCollider m)
-		{
-			var q = tr.rotation; var h = H; var c = tr.TransformPoint(center);
-			for (int i = 0; i < 8; i++)
-				if (m.Out(c + q * new Vector3((i & 1) == 0 ? h.x : -h.x, (i & 2) == 0 ? h.y : -h.y, (i & 4) == 0 ? h.z : -h.z), 0)) return true;
-			return false;
-		}
-		internal override bool Ray(Vector3 o, Vector3 d, float max, ref RaycastHit hit)
-		{
-			var iq = Quaternion.Inverse(tr.rotation);
-			Vector3 c = tr.TransformPoint(center), lo = iq * (o - c), ld = iq * d, h = H;
-			float t0 = float.NegativeInfinity, t1 = float.PositiveInfinity; int axis = 0; float sign = 0;
-			for (int i = 0; i < 3; i++)
-			{
-				float oi = i == 0 ? lo.x : i == 1 ? lo.y : lo.z, di = i == 0 ? ld.x : i == 1 ? ld.y : ld.z, hi = i == 0 ? h.x : i == 1 ? h.y : h.z;
-				if (Mathf.Abs(di) < 1e-9f) { if (oi < -hi || oi > hi) return false; continue; }
-				float a = (-hi - oi) / di, b = (hi - oi) / di;
-				float s = a < b ? -1 : 1;
-				if (a > b) { var x = a; a = b; b = x; }
-				if (a > t0) { t0 = a; axis = i; sign = s; }
-				if (b < t1) t1 = b;
-			}
-			if (t0 > t1 || t0 < 0 || t0 > max) return false;
-			var n = tr.rotation * new Vector3(axis == 0 ? sign : 0, axis == 1 ? sign : 0, axis == 2 ? sign : 0);
-			hit = new RaycastHit { point = o + d * t0, normal = n, distance = t0, collider = this };
 			return true;
 		}
 	}
@@ -259,11 +207,7 @@ namespace UnityEngine
 		{
 			if (b is SphereCollider s) return a.Sphere(s.C, s.R);
 			if (a is SphereCollider t) return b.Sphere(t.C, t.R);
-			if (a is MeshCollider m) return b is BoxCollider x && x.Outside(m);
-			if (b is MeshCollider n) return a is BoxCollider y && y.Outside(n);
-			if (!(a is BoxCollider p) || !(b is BoxCollider q)) return false;
-			Vector3 d = p.transform.TransformPoint(p.center) - q.transform.TransformPoint(q.center), e = p.Ext + q.Ext;
-			return Mathf.Abs(d.x) <= e.x && Mathf.Abs(d.y) <= e.y && Mathf.Abs(d.z) <= e.z;
+			return false;
 		}
 
 		// One physics step: finds the trigger pairs and sends their messages.

@@ -21,7 +21,6 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		[field: SerializeField] public bool enabled { get; set; } = true;
 		[field: SerializeField] public Material material { get; set; }
 		[field: SerializeField] public int sortingOrder { get; set; }
 		[field: SerializeField] public string sortingLayerName { get; set; } = "Default";

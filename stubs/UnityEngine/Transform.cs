@@ -36,7 +36,6 @@ namespace UnityEngine
 		public Vector3 lossyScale => p is null ? ls : Vector3.Scale(p.lossyScale, ls);
 		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
 
 		public Vector3 TransformPoint(Vector3 v)
 		{
@@ -48,7 +47,6 @@ namespace UnityEngine
 			if (!(p is null)) v = p.InverseTransformPoint(v);
 			return Div(Quaternion.Inverse(lr) * (v - lp), ls);
 		}
-		public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 		static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 
 		public void SetParent(Transform parent) => SetParent(parent, true);
@@ -78,7 +76,6 @@ namespace UnityEngine
 		public void SetAsFirstSibling() => SetSiblingIndex(0);
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-		public void LookAt(Transform target) => LookAt(target.position);
 		public void LookAt(Vector3 worldPosition)
 		{
 			var d = worldPosition - position;
@@ -90,6 +87,5 @@ namespace UnityEngine
 			position = point + q * (position - point);
 			rotation = q * rotation;
 		}
-		public void Rotate(Vector3 eulers) => localRotation = lr * Quaternion.Euler(eulers);
 	}
 }

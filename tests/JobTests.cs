@@ -359,8 +359,8 @@ public class JobTests
 		// The killer dies too: the camera goes to the leading snake.
 		killer.GetComponent<OnlineAISnakeManager>().OnAIDie();
 		Until(() => !killer.gameObject.activeInHierarchy, 3, "the killer gone");
-		Run(0.1f);
-		Assert.Contains(GM.MatchInfo.GetTopSnakes(3), s => Flat(camera.position, s.transform.position) < 2.5f);
+		// The camera slides after a leader that a portal takes away.
+		Until(() => GM.MatchInfo.GetTopSnakes(3).Any(s => Flat(camera.position, s.transform.position) < 2.5f), 1, "the camera on a leading snake");
 		// The snakes alive still count down while the match is watched.
 		Until(() => Text(UI + "PlayerRank") == "SNAKES: " + GM.MatchInfo.GetAliveSnakesCount(), 1, "the count of the living");
 	}

@@ -113,11 +113,8 @@ namespace UnityEngine
 			root.name = src.name + "(Clone)";
 			Transform t = root.transform, st = src.transform;
 			if (parent is null) { t.lp = st.position; t.lr = st.rotation; }
+			else t.Link(parent);
 			if (position.HasValue) { t.lp = position.Value; t.lr = rotation; }
-			if (!(parent is null))
-			{
-				t.Link(parent);
-			}
 			if (parent is null || !parent.gameObject.asset) EngineLoop.Enter(root);
 			return original is GameObject ? root : map[original];
 		}

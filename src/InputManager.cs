@@ -89,9 +89,12 @@ public class InputManager : MonoBehaviour, IGameplay
         // Listen to UI
         setupEventTrigger();
 
-        snakeManager.OnGameOver += GameOver;
         isFirstUp = false;
+    }
 
+    private void OnEnable()
+    {
+        snakeManager.OnGameOver += GameOver;
         oneHandController.OnDoubleTap += StartOneHandRun;
     }
 
@@ -255,10 +258,6 @@ public class InputManager : MonoBehaviour, IGameplay
         isFirstUp = false;
     }
 
-    /// <summary>
-    /// Handlers are removed here but added in Start, so re-enabling the object does not subscribe
-    /// them again.
-    /// </summary>
     private void OnDisable()
     {
         snakeManager.OnGameOver -= GameOver;

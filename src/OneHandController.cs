@@ -20,6 +20,9 @@ public class OneHandController : MonoBehaviour, IPointerDownHandler, IPointerUpH
         if (Time.realtimeSinceStartup - lastTapTime < doubleTapTime)
         {
             OnDoubleTap?.Invoke();
+            // A third tap starts a new pair rather than making a second double tap.
+            lastTapTime = float.MinValue;
+            return;
         }
 
         // Устанавливаем текущее время для следующей проверки

@@ -508,7 +508,9 @@ public class PortalGun : MonoBehaviour, IGameplay
 
     private void OnDisable()
     {
-        ActivatePortals(false);
+        // The pair exists only once Init has run.
+        if (firstPortal != null)
+            ActivatePortals(false);
         
         helmetSprite.gameObject.SetActive(false);
     }

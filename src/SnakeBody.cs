@@ -263,8 +263,9 @@ public class SnakeBody : MonoBehaviour
 
     private IEnumerator MoveToPrevious()
 	{
-        // Runs until a teleport begins; after the teleport finishes this loop does not restart.
-        while (BodyTeleportState != TeleportState.StartTeleporting)
+        // Runs until a teleport begins, in whichever phase it is first seen; after the teleport
+        // finishes this loop does not restart.
+        while (BodyTeleportState == TeleportState.NoPortal)
         {
 
             movement(previousPartTransform.position, _head.SnakeMovementState, 0.5f);

@@ -439,7 +439,9 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
 		switch (_snakeGradient)
 		{
 			case SnakeBodyConfig.GradientMove.up: 
-				_currentMaterialIndex++; 
+				// A single colour leaves nowhere to step to.
+				if (_currentMaterialIndex < m_SnakeBodyConfig.bodyConfig.Colors.Length - 1)
+					_currentMaterialIndex++; 
 				break;
 			
 			case SnakeBodyConfig.GradientMove.dowm: 
@@ -507,7 +509,7 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
         if (_scaleAfter > 0 || currentScale <= 1) return;
 	
         _lastPartCurrentScale = 0;
-        _scaleAfter = 0;
+        _scaleAfter = m_ScaleAfter;
         currentScale -= m_HeadScaleFactor;
         if (currentScale < 1)
             currentScale = 1f;
@@ -736,8 +738,8 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
         CleanSnakeBody();
 		gameObject.SetActive(false);
 
-        // Clearing stops the orb check and info coroutines but keeps the disposable usable.
-        // OnDisable later disposes it for good.
+        // Clearing stops the orb check and info coroutines but keeps the disposable usable, as
+        // OnDisable's does, so a replayed or new snake's coroutines run.
         disposables.Clear();
     }
 
@@ -850,13 +852,16 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
     
     void CallCollisionRPC(string colTag)
     {
-		if(view.isMine)
+	    // A snake set up without a network view applies its collision itself.
+	    if (view == null) OnTrigger(colTag);
+		else if(view.isMine)
 	    view.RPC("OnCollision", PhotonTargets.AllBuffered, colTag);
     }
 	
     void CallCollisionRPC(string colTag, int orbFactor)
     {
-	    if(view.isMine)
+	    if (view == null) OnTrigger(colTag, orbFactor);
+	    else if(view.isMine)
 	    view.RPC("OnCollision", PhotonTargets.AllBuffered, colTag, orbFactor);
     }
 	
@@ -950,7 +955,7 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
 	
 	private void OnDisable()
 	{
-		disposables.Dispose();
+		disposables.Clear();
 	}
 	#endregion Methods
 }

@@ -169,8 +169,12 @@ public class SnakeManager : Photon.MonoBehaviour, IGameplay
         {
             OnGameOver();
         }
-        gameManager.GameOver();
-        gameManager.SetLastMatchInfo(Info.length, Info.runk,isWin);
+        // Only the owner's client takes this snake's match as its own result.
+        if (photonView.isMine)
+        {
+            gameManager.GameOver();
+            gameManager.SetLastMatchInfo(Info.length, Info.runk,isWin);
+        }
         // The snake object is destroyed on every client once game over is received.
         Destroy(gameObject);
     }
@@ -232,10 +236,10 @@ public class SnakeManager : Photon.MonoBehaviour, IGameplay
         if (photonView.isMine)
             photonView.RPC("OnDie", PhotonTargets.AllBuffered);
 
-        // A client that neither owns this snake nor is master clears its own buffered RPCs when a
-        // remote snake dies.
-        if (!PhotonNetwork.isMasterClient && !photonView.isMine)
-            PhotonNetwork.RemoveRPCs(PhotonNetwork.player);
+        // When a remote snake dies, the master, who may clear another's RPCs, clears that snake's
+        // buffered RPCs.
+        if (PhotonNetwork.isMasterClient && !photonView.isMine)
+            PhotonNetwork.RemoveRPCs(photonView);
     }
 
     public void OnCollisionHelper(string colTag)
@@ -346,9 +350,9 @@ public class SnakeManager : Photon.MonoBehaviour, IGameplay
 
     IEnumerator followToKiller(Transform killer)
     {
-        // When the followed snake goes inactive, following restarts with no killer, which moves to
+        // When the followed snake goes inactive or is destroyed, following restarts with no killer, which moves to
         // the leading snake or ends the game.
-        yield return new WaitUntil(() => { return !killer.gameObject.activeInHierarchy; });
+        yield return new WaitUntil(() => { return killer == null || !killer.gameObject.activeInHierarchy; });
         FollowToSnake(null, null);
     }
 }

@@ -114,9 +114,13 @@ public class JobTests
 		Assert.True(Kid("Canvas/Store/SkinsParent", 2, "SelectedImage").activeSelf);
 
 		Click("Canvas/Store/BackButton");
-		Play();
+		// A skin of a single colour gives it to every part.
 		var skins = GM.SkinManager;
-		Assert.Equal(skins.GetSkinById("skin_lava").bodyConfig.Colors[0], Get<SpriteRenderer>("Bob1/Head/Sprite").color);
+		var lava = skins.GetSkinById("skin_lava").bodyConfig;
+		lava.Colors = new[] { lava.Colors[0] };
+		Play();
+		Assert.Equal(lava.Colors[0], Get<SpriteRenderer>("Bob1/Head/Sprite").color);
+		Assert.All(Player.SnakeBodyPart, p => Assert.Equal(lava.Colors[0], p.Sprite.color));
 		Assert.Same(skins.GetHelmetByID("helmet_cap").helmetSprite, Get<SpriteRenderer>("Bob1/Head/HelmetSprite").sprite);
 	}
 
@@ -363,6 +367,12 @@ public class JobTests
 		Until(() => GM.MatchInfo.GetTopSnakes(3).Any(s => Flat(camera.position, s.transform.position) < 2.5f), 1, "the camera on a leading snake");
 		// The snakes alive still count down while the match is watched.
 		Until(() => Text(UI + "PlayerRank") == "SNAKES: " + GM.MatchInfo.GetAliveSnakesCount(), 1, "the count of the living");
+
+		// A followed snake destroyed, as a game over does, not switched off: the camera moves on, or the match ends.
+		var target = typeof(SnakeCamera).GetField("m_Target", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		var followed = target.GetValue(Get<SnakeCamera>("Bob1/SnakeCamera"));
+		Object.Destroy(((Transform)followed).gameObject);
+		Until(() => !Shown("Bob1") || !ReferenceEquals(target.GetValue(Get<SnakeCamera>("Bob1/SnakeCamera")), followed), 1, "the camera off the destroyed snake");
 	}
 
 	[Fact]

@@ -37,6 +37,8 @@ public class RuleTests
 		Assert.Equal(new[] { 4, 1, 3, 2 }, new[] { dead.runk, b.runk, c.runk, d.runk });
 		Assert.Equal(3, match.GetAliveSnakesCount());
 		Assert.Same(dead, match.GetFirstSnakeInfo());
+		// A snake's place is by length, the dead counted, not by when it was added.
+		Assert.Equal(new[] { 2, 4, 3 }, new[] { b, c, d }.Select(match.GetSnakeRunk));
 
 		// More living snakes than places: the living only, ranked among themselves.
 		Assert.Equal(new[] { b, d }, match.GetTopSnakesInfos(2));
@@ -294,6 +296,13 @@ public class RuleTests
 		Assert.True(snake.IsDead);
 		Assert.Equal("CAUGHT BY THE STORM", Text(UI + "DeadReasonPanel/DeadReasonText"));
 		Assert.Equal(1, survivor.SnakeInfo.eliminationsCount);
+
+		// Replayed, the snake dies again through the whole teardown.
+		Until(() => !snake.gameObject.activeSelf, 3, "the teardown");
+		Get<InputManager>("Bob1/SnakeUI").Replay();
+		Assert.False(snake.IsDead);
+		snake.OnTrigger("Wall");
+		Until(() => !snake.gameObject.activeSelf, 3, "the second teardown");
 	}
 
 	[Fact]

@@ -181,12 +181,11 @@ namespace Gameplay
         }
         
         /// <summary>
-        /// Uses registration order of the info list, not length order, because the list itself is
-        /// never reordered.
+        /// The position by length, as GetSnakeRunk(SnakeController) gives it.
         /// </summary>
         public int GetSnakeRunk(SnakeInfo info)
         {
-            List<SnakeInfo> infos = this.infos;
+            List<SnakeInfo> infos = SortInfosByLength();
             if (infos == null || infos.Count == 0)
                 return 0;
             return infos.IndexOf(info) + 1;

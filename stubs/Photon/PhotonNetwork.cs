@@ -96,7 +96,7 @@ public static class PhotonNetwork
 	public static bool SetMasterClient(PhotonPlayer masterClientPlayer) => masterClientPlayer != null && masterClientPlayer == masterClient;
 
 	// Buffered RPCs are kept for players who join later; nobody else joins this room, so nothing is kept.
-	public static void RemoveRPCs(PhotonPlayer targetPlayer) { }
+	public static void RemoveRPCs(PhotonView targetPhotonView) { }
 
 	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data = null)
 		=> Spawn(prefabName, position, rotation, local.ID);

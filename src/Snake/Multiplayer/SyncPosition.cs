@@ -107,6 +107,9 @@ namespace Snake.Multiplayer
         public void ChangeMovementState(SnakeController.MovementState state)
         {
             movementState = state;
+            // The owner receives no data, so its own change is what starts Update applying it.
+            if (photonView.isMine)
+                isStartedMovement = true;
         }
     }
 }

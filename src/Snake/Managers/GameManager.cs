@@ -80,8 +80,7 @@ namespace Snake.Managers
                 MatchInfo.AddInfos(snakes[i].SnakeInfo);
             }
 
-            // Tied to disposables, which GameOver disposes. After that, a later CreateMatch
-            // subscription is disposed at once.
+            // Tied to disposables, which GameOver clears, so each match gets its own check.
             Observable.FromCoroutine(checkSnakes).Subscribe().AddTo(disposables);
         }
 
@@ -111,7 +110,7 @@ namespace Snake.Managers
             gameUI.OnGameOver();
             isGameOver = true;
             spawnManager.ResetPoints();
-            disposables.Dispose();
+            disposables.Clear();
         }
 
         /// <summary>

@@ -413,9 +413,11 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J16_TimeUpOpensThePopUpWithTheCoinsWon_BackInTheMenuTheyAreAddedAndTheMatchShown()
+	public void J16_TimeUpOpensThePopUpWithTheCoinsWon_BackInTheMenuTheyAreAddedAndTheMatchShown_ALeftMatchIsNot()
 	{
 		Named();
+		int allDead = 0;
+		GM.OnAllSnakesDie += () => allDead++;
 		MatchTime(2);
 		Play();
 		Until(() => Shown(UI + "LeaveGamePopUp"), 6, "time up");
@@ -432,6 +434,13 @@ public class JobTests
 		Assert.Equal("RANK: #1", Text(Menu + "HighScorePanel/RankText"));
 		Assert.Equal("SCORE: " + length, Text(Menu + "HighScorePanel/ScoreText"));
 		Assert.False(Shown(Menu + "HighScorePanel/WinnerBadge"));
+
+		// A second match, left by EXIT: no last match shown, and its snakes, taken away, are not all dead for its check.
+		Play();
+		Click(UI + "LeaveMatchButton");
+		Run(1);
+		Assert.False(Shown(Menu + "HighScorePanel"));
+		Assert.Equal(0, allDead);
 	}
 
 	[Fact]

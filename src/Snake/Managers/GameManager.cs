@@ -80,7 +80,8 @@ namespace Snake.Managers
                 MatchInfo.AddInfos(snakes[i].SnakeInfo);
             }
 
-            // Tied to disposables, which GameOver clears, so each match gets its own check.
+            // Tied to disposables, which GameOver and LeaveGame clear, so each match gets its own
+            // check.
             Observable.FromCoroutine(checkSnakes).Subscribe().AddTo(disposables);
         }
 
@@ -114,13 +115,14 @@ namespace Snake.Managers
         }
 
         /// <summary>
-        /// Unlike GameOver, this keeps the snake-check subscription alive.
+        /// Like GameOver, this stops the snake check of the match that is left.
         /// </summary>
         public void LeaveGame()
         {
             gameUI.OnGameOver();
             isGameOver = true;
             spawnManager.ResetPoints();
+            disposables.Clear();
             gameUI.OnLeaveGame();
         }
 

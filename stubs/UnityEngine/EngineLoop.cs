@@ -1,6 +1,6 @@
 // Stand-in for the Unity player loop (UnityEngine): EngineLoop is the host's API (scene loading, prefabs, resources,
-// frames, quitting, input); it sends the messages by reflection to the scripts' private or public methods of that
-// name, runs the coroutines and the deferred Destroy. Also Time, Input, Application, RuntimePlatform and
+// frames, pausing, quitting, input); it sends the messages by reflection to the scripts' private or public methods of
+// that name, runs the coroutines and the deferred Destroy. Also Time, Input, Application, RuntimePlatform and
 // UnityEngine.SceneManagement. An exception thrown by a script is written to the log and the loop goes on, as in Unity.
 using System;
 using System.Collections;
@@ -90,6 +90,13 @@ namespace UnityEngine
 			foreach (var g in objects.ToArray())
 				if (!g.destroyed && g.activeInHierarchy) foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour mb) Send(mb, "OnApplicationQuit");
 			PlayerPrefs.Save();
+		}
+
+		// The app goes to the background (true) or comes back (false).
+		public static void Pause(bool paused)
+		{
+			foreach (var g in objects.ToArray())
+				if (!g.destroyed && g.activeInHierarchy) foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour mb) Send(mb, "OnApplicationPause", paused);
 		}
 
 		public static void Reset()
@@ -280,7 +287,7 @@ namespace UnityEngine
 				foreach (var m in b.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					var ps = m.GetParameters();
-					if (m.Name == name && (ps.Length == 0 || (ps.Length == 1 && ps[0].ParameterType == typeof(Collider)))) { r = new Msg { m = m, arg = ps.Length == 1 }; break; }
+					if (m.Name == name && (ps.Length == 0 || (ps.Length == 1 && (ps[0].ParameterType == typeof(Collider) || ps[0].ParameterType == typeof(bool))))) { r = new Msg { m = m, arg = ps.Length == 1 }; break; }
 				}
 			return methods[(t, name)] = r;
 		}

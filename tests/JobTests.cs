@@ -486,7 +486,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J19_SaveDataIsReadAtStartAndWrittenOnQuit()
+	public void J19_SaveDataIsReadAtStartAndWrittenOnQuitOrInTheBackground()
 	{
 		Start("{\"userName\":\"Ann\",\"currentSkinID\":\"skin_lava\",\"availableSkinsID\":[\"skin_lava\"]}");
 		Click(Menu + "StoreButton");
@@ -506,5 +506,13 @@ public class JobTests
 		Restart();
 		Click(Menu + "NameButton");
 		Assert.Equal("Zed", Get<InputField>("Canvas/UserName/NameInput").text);
+
+		// Sent to the background, then killed there without a quit.
+		EngineLoop.Type(Go("Canvas/UserName/NameInput"), "Kim");
+		Click("Canvas/UserName/OkButton");
+		EngineLoop.Pause(true);
+		Restart();
+		Click(Menu + "NameButton");
+		Assert.Equal("Kim", Get<InputField>("Canvas/UserName/NameInput").text);
 	}
 }

@@ -56,7 +56,7 @@ namespace Snake.Managers
 
             DontDestroyOnLoad(this);
 
-            // Saved data is read once here and written back only on application quit.
+            // Saved data is read once here and written back when the app is paused or quits.
             GameData = SaveGameManager.GetGameSavedData();
         }
 
@@ -142,6 +142,11 @@ namespace Snake.Managers
         private void OnApplicationQuit()
         {
             SaveGameManager.SaveGameData(GameData);
+        }
+
+        private void OnApplicationPause(bool pauseStatus)
+        {
+            if (pauseStatus) SaveGameManager.SaveGameData(GameData);
         }
     }
 }

@@ -61,7 +61,7 @@ public class RuleTests
 		economy.AddCoins(0);
 		Assert.Equal(40, Coins);
 
-		Assert.Equal(new[] { 300, 200, 25, 25 }, new[] { 1, 2, 10, 31 }.Select(economy.GetWonCoinsByPlace));
+		Assert.Equal(new[] { 25, 300, 200, 25, 25 }, new[] { 0, 1, 2, 10, 31 }.Select(economy.GetWonCoinsByPlace));
 		economy.SetWonCoinsByPlace(0);
 		economy.SetWonCoinsByPlace(2);
 		Assert.Equal(225, economy.GetCoinsForTransition());

@@ -93,9 +93,8 @@ namespace Snake.Managers
                 return;
             }
 
-            // This is true whenever either flag is false, so a call while already connected also
-            // reconnects.
-            if (!PhotonNetwork.connected || !PhotonNetwork.connecting)
+            // Only a client neither connected nor connecting starts a connection.
+            if (!PhotonNetwork.connected && !PhotonNetwork.connecting)
                 PhotonNetwork.ConnectUsingSettings(versionCode);
             Debug.Log("Offline mode is :" + isOffline);
         }

@@ -271,11 +271,16 @@ namespace Snake.Managers
 
         /// <summary>
         /// Unsubscribes to match the subscription made in Start, so the network event no longer
-        /// calls into this component once it is disabled.
+        /// calls into this component once it is disabled; OnEnable subscribes again.
         /// </summary>
         private void OnDisable()
         {
             networkManager.OnConnectionFailed -= OpenConnectionFailedPopup;
+        }
+
+        private void OnEnable()
+        {
+            if (networkManager != null) networkManager.OnConnectionFailed += OpenConnectionFailedPopup;
         }
     }
 }

@@ -13,9 +13,9 @@ public class PingDisplay : MonoBehaviour
 
     private CompositeDisposable disposables = new CompositeDisposable();
 
-    private void Start()
+    private void OnEnable()
     {
-        // Tied to disposables so the loop stops when OnDisable disposes it.
+        // Tied to disposables so the loop stops when OnDisable clears it.
         Observable.FromCoroutine(updatePing).Subscribe().AddTo(disposables);
     }
 
@@ -42,6 +42,6 @@ public class PingDisplay : MonoBehaviour
 
     private void OnDisable()
     {
-        disposables.Dispose();
+        disposables.Clear();
     }
 }

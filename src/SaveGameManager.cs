@@ -66,7 +66,7 @@ public class SaveGameManager
 
         if (File.Exists(path))
         {
-            StreamReader reader = new StreamReader(path);
+            using StreamReader reader = new StreamReader(path);
             // Only the last line is kept, which works because the serializer writes the whole
             // object on one line.
             while (!reader.EndOfStream)

@@ -38,4 +38,9 @@ public class MiniMapFocus : MonoBehaviour
             yield return Yielders.EndOfFrame;
         }
     }
+
+    private void OnDestroy()
+    {
+        MiniMapTexture.Release();
+    }
 }

@@ -14,6 +14,7 @@ namespace UnityEngine
 	{
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { }
 		public bool Create() => true;
+		public void Release() { }
 	}
 
 	public class Material : Object { }

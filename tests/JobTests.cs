@@ -423,9 +423,11 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J16_TimeUpOpensThePopUpWithTheCoinsWon_BackInTheMenuTheyAreAddedAndTheMatchShown()
+	public void J16_TimeUpOpensThePopUpWithTheCoinsWon_BackInTheMenuTheyAreAddedAndTheMatchShown_ALeftMatchIsNot()
 	{
 		Named();
+		int allDead = 0;
+		GM.OnAllSnakesDie += () => allDead++;
 		MatchTime(2);
 		Play();
 		Until(() => Shown(UI + "LeaveGamePopUp"), 6, "time up");
@@ -442,6 +444,13 @@ public class JobTests
 		Assert.Equal("RANK: #1", Text(Menu + "HighScorePanel/RankText"));
 		Assert.Equal("SCORE: " + length, Text(Menu + "HighScorePanel/ScoreText"));
 		Assert.False(Shown(Menu + "HighScorePanel/WinnerBadge"));
+
+		// A second match, left by EXIT: no last match shown, and its snakes, taken away, are not all dead for its check.
+		Play();
+		Click(UI + "LeaveMatchButton");
+		Run(1);
+		Assert.False(Shown(Menu + "HighScorePanel"));
+		Assert.Equal(0, allDead);
 	}
 
 	[Fact]
@@ -487,7 +496,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J19_SaveDataIsReadAtStartAndWrittenOnQuit()
+	public void J19_SaveDataIsReadAtStartAndWrittenOnQuitOrInTheBackground()
 	{
 		Start("{\"userName\":\"Ann\",\"currentSkinID\":\"skin_lava\",\"availableSkinsID\":[\"skin_lava\"]}");
 		Click(Menu + "StoreButton");
@@ -507,5 +516,13 @@ public class JobTests
 		Restart();
 		Click(Menu + "NameButton");
 		Assert.Equal("Zed", Get<InputField>("Canvas/UserName/NameInput").text);
+
+		// Sent to the background, then killed there without a quit.
+		EngineLoop.Type(Go("Canvas/UserName/NameInput"), "Kim");
+		Click("Canvas/UserName/OkButton");
+		EngineLoop.Pause(true);
+		Restart();
+		Click(Menu + "NameButton");
+		Assert.Equal("Kim", Get<InputField>("Canvas/UserName/NameInput").text);
 	}
 }

@@ -56,7 +56,7 @@ namespace Snake.Managers
 
             DontDestroyOnLoad(this);
 
-            // Saved data is read once here and written back only on application quit.
+            // Saved data is read once here and written back when the app is paused or quits.
             GameData = SaveGameManager.GetGameSavedData();
         }
 
@@ -80,8 +80,8 @@ namespace Snake.Managers
                 MatchInfo.AddInfos(snakes[i].SnakeInfo);
             }
 
-            // Tied to disposables, which GameOver disposes. After that, a later CreateMatch
-            // subscription is disposed at once.
+            // Tied to disposables, which GameOver and LeaveGame clear, so each match gets its own
+            // check.
             Observable.FromCoroutine(checkSnakes).Subscribe().AddTo(disposables);
         }
 
@@ -111,17 +111,18 @@ namespace Snake.Managers
             gameUI.OnGameOver();
             isGameOver = true;
             spawnManager.ResetPoints();
-            disposables.Dispose();
+            disposables.Clear();
         }
 
         /// <summary>
-        /// Unlike GameOver, this keeps the snake-check subscription alive.
+        /// Like GameOver, this stops the snake check of the match that is left.
         /// </summary>
         public void LeaveGame()
         {
             gameUI.OnGameOver();
             isGameOver = true;
             spawnManager.ResetPoints();
+            disposables.Clear();
             gameUI.OnLeaveGame();
         }
 
@@ -141,6 +142,11 @@ namespace Snake.Managers
         private void OnApplicationQuit()
         {
             SaveGameManager.SaveGameData(GameData);
+        }
+
+        private void OnApplicationPause(bool pauseStatus)
+        {
+            if (pauseStatus) SaveGameManager.SaveGameData(GameData);
         }
     }
 }

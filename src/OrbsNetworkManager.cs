@@ -64,6 +64,10 @@ public class OrbsNetworkManager : Photon.MonoBehaviour
     {
         radius = GameManager.Instance.Configs.stormRadiusMax;
         ultraOrbs = new List<UltraOrbController>();
+        // Every client gets the spawn and removal calls; only the master generates the field.
+        orderedOrbs = new List<List<OrbController>>();
+        for (var i = 0; i < layersCount; i++)
+            orderedOrbs.Add(new List<OrbController>());
     }
 
 
@@ -268,7 +272,7 @@ public class OrbsNetworkManager : Photon.MonoBehaviour
         disposables.Clear();
         ClearPool();
 
-        orderedOrbs.Clear();
+        orderedOrbs.ForEach(layer => layer.Clear());
         ultraOrbs.Clear();
     }
 

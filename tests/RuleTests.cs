@@ -193,10 +193,21 @@ public class RuleTests
 	}
 
 	[Fact]
-	public void Orbs_OutsideTheRingAreSwept_TheOnesInsideStay_ARemovedOrbGoesBackToThePool_AReusedOrbCountsAsItsNewSetup()
+	public void Orbs_OutsideTheRingAreSwept_TheOnesInsideStay_ARemovedOrbGoesBackToThePool_AReusedOrbCountsAsItsNewSetup_AClientThatDidNotGenerateTheFieldTracksIt()
 	{
 		Named();
 		MatchTime(1);
+		// Before this client generates the field (a non-master never does), the master's calls put orbs on it and take
+		// them off: in the room before the first match, and before the next.
+		void BeforeTheField()
+		{
+			Click(Menu + "PlayOfflineButton");
+			var early = Orb(5, 5);
+			GM.OrbManager.DeleteOrb(early);
+			Assert.False(early.gameObject.activeSelf);
+			Click("Canvas/Waiting/CancelButton");
+		}
+		BeforeTheField();
 		Play();
 		Until(() => Storm.CurrentRadius == 5, 5, "the ring at its minimum");
 		OrbController inside = Orb(3, 0), near = Orb(7, 0), next = Orb(0, 7), far = Orb(0, 30);
@@ -221,6 +232,10 @@ public class RuleTests
 		GM.OrbManager.DeleteOrb(dropped);
 		Assert.Same(dropped, Orb(1, 1));
 		Assert.Equal(1, dropped.Factor);
+
+		Until(() => Shown(UI + "LeaveGamePopUp"), 5, "time up");
+		Click(UI + "LeaveGamePopUp/MainMenuButton");
+		BeforeTheField();
 	}
 
 	[Fact]

@@ -157,6 +157,10 @@ public class RuleTests
 		ring.GetInstance();
 		Assert.Same(first, ring.GetInstance());
 		Assert.Equal((3, 3), (made, ring.GetCount()));
+		// Cleared, the ring makes its objects anew.
+		ring.Clear();
+		Assert.NotSame(first, ring.GetInstance());
+		Assert.Equal((4, 3), (made, ring.GetCount()));
 
 		var used = new HashSet<object>();
 		var list = new ListPool<object>(make, 2, used.Contains, false);

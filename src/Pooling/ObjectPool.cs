@@ -43,7 +43,7 @@ namespace Pooling
 
         public void Clear()
         {
-            objects = null;
+            objects = new T[capacity];
         }
     }
 }

@@ -97,8 +97,8 @@ public class SpawnManager : Photon.MonoBehaviour
     }
 
     /// <summary>
-    /// Keeps drawing random indices by recursion until it finds a free point, so callers need at
-    /// least one free point in the list.
+    /// Keeps drawing random indices by recursion until it finds a free point. Returns null when no
+    /// point is free, as when the list is null or empty.
     /// </summary>
     public SpawnPoint GetFreePointSnake()
     {
@@ -118,7 +118,7 @@ public class SpawnManager : Photon.MonoBehaviour
         }
         else
         {
-            point = GetFreePointSnake();
+            point = snakeSpawnPoints.Exists(p => p.isFree) ? GetFreePointSnake() : null;
         }
 
         return point;
@@ -166,7 +166,7 @@ public class SpawnManager : Photon.MonoBehaviour
         }
         else
         {
-            point = GetFreePointGun();
+            point = gunsSpawnPoints.Exists(p => p.isFree) ? GetFreePointGun() : null;
         }
 
         return point;

@@ -138,6 +138,7 @@ public class RuleTests
 		var more = spawn.GetFreePositionSnake();
 		Assert.DoesNotContain(more, points);
 		Assert.True(more.y == 0 && more.x >= -200 && more.x < 200 && more.z >= -200 && more.z < 200);
+		Assert.Null(spawn.GetFreePointSnake());
 
 		spawn.ResetPoints();
 		Assert.Contains(spawn.GetFreePositionSnake(), points);

@@ -71,7 +71,9 @@ public class StormManager : Photon.MonoBehaviour
         // 90 seconds, that is 75 / 90 ≈ 0.83 units per second.
         float speed = ((float)maxRadius - (float)minRadius) / CurrentTime;
         isStormStarted = true;
-        while (distance >= minRadius)
+        // Runs till the radius and time sent are the minimum and none left. The time's end closes
+        // the match, so a call missed while disconnected is made up once connected.
+        while (CurrentRadius > minRadius || CurrentTime > 0)
         {
             yield return Yielders.EndOfFrame;
             _time -= Time.deltaTime;
@@ -103,7 +105,7 @@ public class StormManager : Photon.MonoBehaviour
         float _time = CurrentTime;
         float speed = ((float)maxRadius - (float)minRadius) / CurrentTime;
         isStormStarted = true;
-        while (distance >= minRadius)
+        while (CurrentRadius > minRadius || CurrentTime > 0)
         {
             yield return Yielders.EndOfFrame;
             _time -= Time.deltaTime;

@@ -366,7 +366,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J14_StormShrinksToTheMinimumOverTheTimer_OrbsOutsideGo_NewOnesCome_TheTimerShowsTheTimeLeft()
+	public void J14_StormShrinksToTheMinimumOverTheTimer_OrbsOutsideGo_NewOnesCome_TheTimerShowsTheTimeLeft_AMasterTakingOverContinuesIt()
 	{
 		Named();
 		MatchTime(12);
@@ -383,9 +383,17 @@ public class JobTests
 		Run(1);
 		Assert.True(orbs.GetComponentsInChildren<OrbController>().Count(o => o.name.StartsWith("Orb ") && int.Parse(o.name.Substring(4)) > 10000) > 500);
 
+		// A master that takes over (its storm's shrinking not running) continues it from the radius and time left: the
+		// ring still reaches the minimum as the time runs out, and stops there.
+		Storm.enabled = false;
+		Storm.enabled = true;
+		Storm.ContinueStorm();
 		Until(() => Text(UI + "Timer/TimerText") == "0:00", 10, "time up");
 		Assert.Equal(5, Storm.CurrentRadius);
 		Assert.Equal(10, Go("Storm(Clone)/Ring").transform.localScale.x, 3);
+		float left = Storm.CurrentTime;
+		Run(0.5f);
+		Assert.Equal(left, Storm.CurrentTime);
 	}
 
 	[Fact]
@@ -420,6 +428,10 @@ public class JobTests
 		Play();
 		Until(() => Shown(UI + "LeaveGamePopUp"), 6, "time up");
 		Assert.Equal("0:00", Text(UI + "Timer/TimerText"));
+		// The storm stops with the time.
+		float left = Storm.CurrentTime;
+		Run(0.5f);
+		Assert.Equal(left, Storm.CurrentTime);
 		// Alone in the arena: the first place.
 		Assert.Equal("RANK #1", Text(UI + "LeaveGamePopUp/RankText"));
 		Assert.Equal("+300", Text(UI + "LeaveGamePopUp/CoinsText"));

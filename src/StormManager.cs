@@ -93,8 +93,8 @@ public class StormManager : Photon.MonoBehaviour
         }
     }
     /// <summary>
-    /// Resumes from the current radius and time without the first wait. Speed is still the full
-    /// max-min range divided by the remaining time.
+    /// Resumes from the current radius and time without the first wait. Speed is the range left
+    /// (current radius less min) divided by the remaining time.
     /// </summary>
     IEnumerator StormContinue()
     {
@@ -103,7 +103,7 @@ public class StormManager : Photon.MonoBehaviour
         float distance = CurrentRadius;
 
         float _time = CurrentTime;
-        float speed = ((float)maxRadius - (float)minRadius) / CurrentTime;
+        float speed = ((float)CurrentRadius - (float)minRadius) / CurrentTime;
         isStormStarted = true;
         while (CurrentRadius > minRadius || CurrentTime > 0)
         {

@@ -387,7 +387,11 @@ public class JobTests
 		// ring still reaches the minimum as the time runs out, and stops there.
 		Storm.enabled = false;
 		Storm.enabled = true;
+		float from = Storm.CurrentRadius, time = Storm.CurrentTime;
 		Storm.ContinueStorm();
+		Until(() => Storm.CurrentTime <= 1, 10, "a second left");
+		float ring = 5 + (from - 5) * Storm.CurrentTime / time;
+		Assert.InRange(Storm.CurrentRadius, ring - 0.5f, ring + 0.5f);
 		Until(() => Text(UI + "Timer/TimerText") == "0:00", 10, "time up");
 		Assert.Equal(5, Storm.CurrentRadius);
 		Assert.Equal(10, Go("Storm(Clone)/Ring").transform.localScale.x, 3);

@@ -23,6 +23,7 @@ public class OrbsRandomGeneration : MonoBehaviour
         {
             var posX = Random.Range(-radius, radius);
             var posZ = Random.Range(-radius, radius);
+            InstantiateOrbs(posX, posZ, i);
         }
 
         Resources.UnloadUnusedAssets();

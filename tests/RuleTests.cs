@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Gameplay;
 using Newtonsoft.Json;
 using Pooling;
@@ -237,6 +238,16 @@ public class RuleTests
 		GM.OrbManager.DeleteOrb(dropped);
 		Assert.Same(dropped, Orb(1, 1));
 		Assert.Equal(1, dropped.Factor);
+
+		// The scene-object spawner (not in this scene) puts its count of orbs in the room, the orb prefab in Resources.
+		void Field(object on, string name, object value) => on.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(on, value);
+		var prefab = (OrbController)typeof(OrbsNetworkManager).GetField("orb", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GM.OrbManager);
+		EngineLoop.AddResource(prefab.name, prefab.gameObject);
+		var spawner = new GameObject("OrbsRandom").AddComponent<OrbsRandomGeneration>();
+		Field(spawner, "orb", prefab);
+		Field(spawner, "count", 3f);
+		spawner.Replay();
+		Assert.Equal(3, spawner.GetComponentsInChildren<OrbController>().Length);
 
 		Until(() => Shown(UI + "LeaveGamePopUp"), 5, "time up");
 		Click(UI + "LeaveGamePopUp/MainMenuButton");

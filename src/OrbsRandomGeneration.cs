@@ -48,7 +48,7 @@ public class OrbsRandomGeneration : MonoBehaviour
     {
         for (var i = 0; i < orbs.Count; i++)
         {
-            Destroy(orbs[i].gameObject);
+            PhotonNetwork.Destroy(orbs[i].gameObject);
         }
 
         orbs.Clear();

@@ -11,8 +11,6 @@ public class SpawnManager : Photon.MonoBehaviour
 
     public Vector3 GetRandomPosition()
     {
-        index = 0;
-
         Vector3 pos = Vector3.zero;
 
         if (!isFirstGet)
@@ -39,7 +37,7 @@ public class SpawnManager : Photon.MonoBehaviour
             index = 0;
         }
 
-        index++;
+        this.index = index + 1;
     }
 
     /// <summary>

@@ -146,6 +146,10 @@ public class RuleTests
 		// The scene has no gun points.
 		Assert.Equal(Vector3.zero, spawn.GetFreePositionGun());
 		Assert.Null(spawn.GetFreePointGun());
+
+		// In the room, the points drawn in turn follow one another.
+		Click(Menu + "PlayOfflineButton");
+		Assert.Equal(3, Enumerable.Range(0, 3).Select(_ => spawn.GetRandomPosition()).Distinct().Count());
 	}
 
 	[Fact]

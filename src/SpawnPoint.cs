@@ -4,8 +4,9 @@ using UniRx;
 using UnityEngine;
 
 /// <summary>
-/// A point counts as taken while anything on the layer overlaps a sphere of the set radius around
-/// it. Once the storm layer overlaps, the point stays taken until ResetPoint.
+/// Checked for two seconds from StartChecking (at Awake), a point counts as taken while anything on
+/// the layer overlaps a sphere of the set radius around it. Once the storm layer overlaps, the point
+/// stays taken until ResetPoint.
 /// </summary>
 public class SpawnPoint : MonoBehaviour
 {
@@ -68,7 +69,7 @@ public class SpawnPoint : MonoBehaviour
     IEnumerator checking()
     {
         float time = 2f;
-        while (time <= 0f)
+        while (time > 0f)
         {
             CheckArea();
             time -= checkingUpdateTime;

@@ -150,6 +150,15 @@ public class RuleTests
 		// In the room, the points drawn in turn follow one another.
 		Click(Menu + "PlayOfflineButton");
 		Assert.Equal(3, Enumerable.Range(0, 3).Select(_ => spawn.GetRandomPosition()).Distinct().Count());
+
+		// In the seconds after they wake, the points check the area: one with a snake on it is taken, the others free.
+		var spawnPoints = Go("GameManager/Spawn").GetComponentsInChildren<SpawnPoint>();
+		var point = spawnPoints.First(p => p.isFree);
+		var body = new GameObject("Body").AddComponent<SphereCollider>();
+		body.gameObject.layer = LayerMask.NameToLayer("SnakeBody");
+		body.transform.position = point.transform.position;
+		Run(1.1f);
+		Assert.Equal(new[] { point }, spawnPoints.Where(p => !p.isFree));
 	}
 
 	[Fact]

@@ -303,8 +303,9 @@ public class OrbsNetworkManager : Photon.MonoBehaviour
                     // next check.
                     var rad = storm.CurrentRadius - 10;
 
-                    var posX = Random.Range(-rad, rad);
-                    var posZ = Random.Range(-rad, rad);
+                    var point = Random.insideUnitCircle * rad;
+                    var posX = point.x;
+                    var posZ = point.y;
                     var materialID = Random.Range(0, GameManager.Instance.SkinManager.Skins.SkinConfigs.Length);
                     photonView.RPC("InstantiateOrbs", PhotonTargets.AllBuffered, posX, posZ, orbsCount + 1, materialID,
                         false);

@@ -23,6 +23,7 @@ public class OrbsRandomGeneration : MonoBehaviour
         {
             var posX = Random.Range(-radius, radius);
             var posZ = Random.Range(-radius, radius);
+            InstantiateOrbs(posX, posZ, i);
         }
 
         Resources.UnloadUnusedAssets();
@@ -47,7 +48,7 @@ public class OrbsRandomGeneration : MonoBehaviour
     {
         for (var i = 0; i < orbs.Count; i++)
         {
-            Destroy(orbs[i].gameObject);
+            PhotonNetwork.Destroy(orbs[i].gameObject);
         }
 
         orbs.Clear();

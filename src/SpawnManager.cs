@@ -11,8 +11,6 @@ public class SpawnManager : Photon.MonoBehaviour
 
     public Vector3 GetRandomPosition()
     {
-        index = 0;
-
         Vector3 pos = Vector3.zero;
 
         if (!isFirstGet)
@@ -39,7 +37,7 @@ public class SpawnManager : Photon.MonoBehaviour
             index = 0;
         }
 
-        index++;
+        this.index = index + 1;
     }
 
     /// <summary>
@@ -97,8 +95,8 @@ public class SpawnManager : Photon.MonoBehaviour
     }
 
     /// <summary>
-    /// Keeps drawing random indices by recursion until it finds a free point, so callers need at
-    /// least one free point in the list.
+    /// Keeps drawing random indices by recursion until it finds a free point. Returns null when no
+    /// point is free, as when the list is null or empty.
     /// </summary>
     public SpawnPoint GetFreePointSnake()
     {
@@ -118,7 +116,7 @@ public class SpawnManager : Photon.MonoBehaviour
         }
         else
         {
-            point = GetFreePointSnake();
+            point = snakeSpawnPoints.Exists(p => p.isFree) ? GetFreePointSnake() : null;
         }
 
         return point;
@@ -166,7 +164,7 @@ public class SpawnManager : Photon.MonoBehaviour
         }
         else
         {
-            point = GetFreePointGun();
+            point = gunsSpawnPoints.Exists(p => p.isFree) ? GetFreePointGun() : null;
         }
 
         return point;

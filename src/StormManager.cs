@@ -71,7 +71,9 @@ public class StormManager : Photon.MonoBehaviour
         // 90 seconds, that is 75 / 90 ≈ 0.83 units per second.
         float speed = ((float)maxRadius - (float)minRadius) / CurrentTime;
         isStormStarted = true;
-        while (distance >= minRadius)
+        // Runs till the radius and time sent are the minimum and none left. The time's end closes
+        // the match, so a call missed while disconnected is made up once connected.
+        while (CurrentRadius > minRadius || CurrentTime > 0)
         {
             yield return Yielders.EndOfFrame;
             _time -= Time.deltaTime;
@@ -91,8 +93,8 @@ public class StormManager : Photon.MonoBehaviour
         }
     }
     /// <summary>
-    /// Resumes from the current radius and time without the first wait. Speed is still the full
-    /// max-min range divided by the remaining time.
+    /// Resumes from the current radius and time without the first wait. Speed is the range left
+    /// (current radius less min) divided by the remaining time.
     /// </summary>
     IEnumerator StormContinue()
     {
@@ -101,9 +103,9 @@ public class StormManager : Photon.MonoBehaviour
         float distance = CurrentRadius;
 
         float _time = CurrentTime;
-        float speed = ((float)maxRadius - (float)minRadius) / CurrentTime;
+        float speed = ((float)CurrentRadius - (float)minRadius) / CurrentTime;
         isStormStarted = true;
-        while (distance >= minRadius)
+        while (CurrentRadius > minRadius || CurrentTime > 0)
         {
             yield return Yielders.EndOfFrame;
             _time -= Time.deltaTime;

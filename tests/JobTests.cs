@@ -376,7 +376,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J14_StormShrinksToTheMinimumOverTheTimer_OrbsOutsideGo_NewOnesCome_TheTimerShowsTheTimeLeft()
+	public void J14_StormShrinksToTheMinimumOverTheTimer_OrbsOutsideGo_NewOnesCome_TheTimerShowsTheTimeLeft_AMasterTakingOverContinuesIt()
 	{
 		Named();
 		MatchTime(12);
@@ -393,9 +393,21 @@ public class JobTests
 		Run(1);
 		Assert.True(orbs.GetComponentsInChildren<OrbController>().Count(o => o.name.StartsWith("Orb ") && int.Parse(o.name.Substring(4)) > 10000) > 500);
 
+		// A master that takes over (its storm's shrinking not running) continues it from the radius and time left: the
+		// ring still reaches the minimum as the time runs out, and stops there.
+		Storm.enabled = false;
+		Storm.enabled = true;
+		float from = Storm.CurrentRadius, time = Storm.CurrentTime;
+		Storm.ContinueStorm();
+		Until(() => Storm.CurrentTime <= 1, 10, "a second left");
+		float ring = 5 + (from - 5) * Storm.CurrentTime / time;
+		Assert.InRange(Storm.CurrentRadius, ring - 0.5f, ring + 0.5f);
 		Until(() => Text(UI + "Timer/TimerText") == "0:00", 10, "time up");
 		Assert.Equal(5, Storm.CurrentRadius);
 		Assert.Equal(10, Go("Storm(Clone)/Ring").transform.localScale.x, 3);
+		float left = Storm.CurrentTime;
+		Run(0.5f);
+		Assert.Equal(left, Storm.CurrentTime);
 	}
 
 	[Fact]
@@ -432,6 +444,10 @@ public class JobTests
 		Play();
 		Until(() => Shown(UI + "LeaveGamePopUp"), 6, "time up");
 		Assert.Equal("0:00", Text(UI + "Timer/TimerText"));
+		// The storm stops with the time.
+		float left = Storm.CurrentTime;
+		Run(0.5f);
+		Assert.Equal(left, Storm.CurrentTime);
 		// Alone in the arena: the first place.
 		Assert.Equal("RANK #1", Text(UI + "LeaveGamePopUp/RankText"));
 		Assert.Equal("+300", Text(UI + "LeaveGamePopUp/CoinsText"));

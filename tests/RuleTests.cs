@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Gameplay;
 using Newtonsoft.Json;
 using Pooling;
@@ -140,12 +141,26 @@ public class RuleTests
 		var more = spawn.GetFreePositionSnake();
 		Assert.DoesNotContain(more, points);
 		Assert.True(more.y == 0 && more.x >= -200 && more.x < 200 && more.z >= -200 && more.z < 200);
+		Assert.Null(spawn.GetFreePointSnake());
 
 		spawn.ResetPoints();
 		Assert.Contains(spawn.GetFreePositionSnake(), points);
 		// The scene has no gun points.
 		Assert.Equal(Vector3.zero, spawn.GetFreePositionGun());
 		Assert.Null(spawn.GetFreePointGun());
+
+		// In the room, the points drawn in turn follow one another.
+		Click(Menu + "PlayOfflineButton");
+		Assert.Equal(3, Enumerable.Range(0, 3).Select(_ => spawn.GetRandomPosition()).Distinct().Count());
+
+		// In the seconds after they wake, the points check the area: one with a snake on it is taken, the others free.
+		var spawnPoints = Go("GameManager/Spawn").GetComponentsInChildren<SpawnPoint>();
+		var point = spawnPoints.First(p => p.isFree);
+		var body = new GameObject("Body").AddComponent<SphereCollider>();
+		body.gameObject.layer = LayerMask.NameToLayer("SnakeBody");
+		body.transform.position = point.transform.position;
+		Run(1.1f);
+		Assert.Equal(new[] { point }, spawnPoints.Where(p => !p.isFree));
 	}
 
 	[Fact]
@@ -159,6 +174,10 @@ public class RuleTests
 		ring.GetInstance();
 		Assert.Same(first, ring.GetInstance());
 		Assert.Equal((3, 3), (made, ring.GetCount()));
+		// Cleared, the ring makes its objects anew.
+		ring.Clear();
+		Assert.NotSame(first, ring.GetInstance());
+		Assert.Equal((4, 3), (made, ring.GetCount()));
 
 		var used = new HashSet<object>();
 		var list = new ListPool<object>(make, 2, used.Contains, false);
@@ -195,10 +214,21 @@ public class RuleTests
 	}
 
 	[Fact]
-	public void Orbs_OutsideTheRingAreSwept_TheOnesInsideStay_ARemovedOrbGoesBackToThePool_AReusedOrbCountsAsItsNewSetup()
+	public void Orbs_OutsideTheRingAreSwept_TheOnesInsideStay_ARemovedOrbGoesBackToThePool_AReusedOrbCountsAsItsNewSetup_AClientThatDidNotGenerateTheFieldTracksIt()
 	{
 		Named();
 		MatchTime(1);
+		// Before this client generates the field (a non-master never does), the master's calls put orbs on it and take
+		// them off: in the room before the first match, and before the next.
+		void BeforeTheField()
+		{
+			Click(Menu + "PlayOfflineButton");
+			var early = Orb(5, 5);
+			GM.OrbManager.DeleteOrb(early);
+			Assert.False(early.gameObject.activeSelf);
+			Click("Canvas/Waiting/CancelButton");
+		}
+		BeforeTheField();
 		Play();
 		Until(() => Storm.CurrentRadius == 5, 5, "the ring at its minimum");
 		OrbController inside = Orb(3, 0), near = Orb(7, 0), next = Orb(0, 7), far = Orb(0, 30);
@@ -223,6 +253,20 @@ public class RuleTests
 		GM.OrbManager.DeleteOrb(dropped);
 		Assert.Same(dropped, Orb(1, 1));
 		Assert.Equal(1, dropped.Factor);
+
+		// The scene-object spawner (not in this scene) puts its count of orbs in the room, the orb prefab in Resources.
+		void Field(object on, string name, object value) => on.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(on, value);
+		var prefab = (OrbController)typeof(OrbsNetworkManager).GetField("orb", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GM.OrbManager);
+		EngineLoop.AddResource(prefab.name, prefab.gameObject);
+		var spawner = new GameObject("OrbsRandom").AddComponent<OrbsRandomGeneration>();
+		Field(spawner, "orb", prefab);
+		Field(spawner, "count", 3f);
+		spawner.Replay();
+		Assert.Equal(3, spawner.GetComponentsInChildren<OrbController>().Length);
+
+		Until(() => Shown(UI + "LeaveGamePopUp"), 5, "time up");
+		Click(UI + "LeaveGamePopUp/MainMenuButton");
+		BeforeTheField();
 	}
 
 	[Fact]

@@ -350,8 +350,8 @@ public class SnakeManager : Photon.MonoBehaviour, IGameplay
 
     IEnumerator followToKiller(Transform killer)
     {
-        // When the followed snake goes inactive or is destroyed, following restarts with no killer, which moves to
-        // the leading snake or ends the game.
+        // When the followed snake goes inactive or is destroyed, following restarts with no killer,
+        // which moves to the leading snake or ends the game.
         yield return new WaitUntil(() => { return killer == null || !killer.gameObject.activeInHierarchy; });
         FollowToSnake(null, null);
     }

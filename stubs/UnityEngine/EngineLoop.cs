@@ -87,16 +87,17 @@ namespace UnityEngine
 
 		public static void Quit()
 		{
-			foreach (var g in objects.ToArray())
-				if (!g.destroyed && g.activeInHierarchy) foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour mb) Send(mb, "OnApplicationQuit");
+			SendToActive("OnApplicationQuit");
 			PlayerPrefs.Save();
 		}
 
 		// The app goes to the background (true) or comes back (false).
-		public static void Pause(bool paused)
+		public static void Pause(bool paused) => SendToActive("OnApplicationPause", paused);
+
+		static void SendToActive(string message, object arg = null)
 		{
 			foreach (var g in objects.ToArray())
-				if (!g.destroyed && g.activeInHierarchy) foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour mb) Send(mb, "OnApplicationPause", paused);
+				if (!g.destroyed && g.activeInHierarchy) foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour mb) Send(mb, message, arg);
 		}
 
 		public static void Reset()

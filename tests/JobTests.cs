@@ -17,7 +17,7 @@ public class JobTests
 	static readonly string Countdown = @"^23:59:[0-5]\d$";
 
 	[Fact]
-	public void J01_FirstStartAsksForANameAndRefusesAnEmptyOne_LaterStartsOpenTheMenu()
+	public void FirstStartAsksForANameAndRefusesAnEmptyOne_LaterStartsOpenTheMenu()
 	{
 		Start();
 		Assert.False(Shown("Canvas/MainMenu"));
@@ -33,7 +33,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J02_MainMenuShowsCoinsTheChestCountdownAndTheLastMatch()
+	public void MainMenuShowsCoinsTheChestCountdownAndTheLastMatch()
 	{
 		Named("{\"COIN$\": 1234}");
 		Assert.Equal("1,234", Text(Menu + "CoinsText"));
@@ -54,7 +54,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J03_DailyChestOpensWhenReady_ThePopupShowsTheDays_ClaimAddsTheDaysCoins()
+	public void DailyChestOpensWhenReady_ThePopupShowsTheDays_ClaimAddsTheDaysCoins()
 	{
 		long dayAgo = DateTime.Now.AddDays(-1).AddSeconds(-5).Ticks;
 		Named("{\"CHE$TLastTime\": \"" + dayAgo + "\", \"CHE$TLastIndex\": 2}");
@@ -74,7 +74,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J04_SoundAndHandAreSwitched_RestoredAtStart_SavedOnQuit()
+	public void SoundAndHandAreSwitched_RestoredAtStart_SavedOnQuit()
 	{
 		Named();
 		Click(Menu + "SettingsButton");
@@ -99,7 +99,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J05_StoreSellsAndSelectsSkinsAndHelmets_TheMatchUsesThem()
+	public void StoreSellsAndSelectsSkinsAndHelmets_TheMatchUsesThem()
 	{
 		Named("{\"COIN$\": 500}");
 		Click(Menu + "StoreButton");
@@ -125,7 +125,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J06_CoinsStoreListsTheProducts_AnUnpaidPurchaseAddsNothing_APaidOneItsPayout_RestoreRuns()
+	public void CoinsStoreListsTheProducts_AnUnpaidPurchaseAddsNothing_APaidOneItsPayout_RestoreRuns()
 	{
 		Named();
 		Click(Menu + "CoinsStoreButton");
@@ -147,7 +147,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J07_RewardedVideoDoublesTheCoinsWon_RateUsIsAskedAfterTheThirdMatch()
+	public void RewardedVideoDoublesTheCoinsWon_RateUsIsAskedAfterTheThirdMatch()
 	{
 		Start("{\"userName\":\"Bob\",\"playedGamesCount\":2}");
 		MatchTime(1);
@@ -165,7 +165,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J08_OfflineMatchCountsDownWithTheAIsThenFillsTheArena_CancelReturns()
+	public void OfflineMatchCountsDownWithTheAIsThenFillsTheArena_CancelReturns()
 	{
 		Named();
 		Click(Menu + "PlayOfflineButton");
@@ -192,7 +192,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J09_OnlineMatchInTheStandInRoom_ADroppedConnectionsPopUpExitsReconnectsOrGoesOffline()
+	public void OnlineMatchInTheStandInRoom_ADroppedConnectionsPopUpExitsReconnectsOrGoesOffline()
 	{
 		Named();
 		Play(online: true);
@@ -223,7 +223,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J10_KeysAndJoystickSteer_RunBoostsAndDropsPartsAsOrbs_DoubleTapRuns()
+	public void KeysAndJoystickSteer_RunBoostsAndDropsPartsAsOrbs_DoubleTapRuns()
 	{
 		Named();
 		Play();
@@ -269,7 +269,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J11_EatingGrowsTheSnakeAndShowsTheLength_UltraOrbsMoveAndCountFour()
+	public void EatingGrowsTheSnakeAndShowsTheLength_UltraOrbsMoveAndCountFour()
 	{
 		Named();
 		Play();
@@ -303,7 +303,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J12_PortalGunAimsPlacesAPair_TheSnakeGoesThroughWithItsBody_TheGunRecharges()
+	public void PortalGunAimsPlacesAPair_TheSnakeGoesThroughWithItsBody_TheGunRecharges()
 	{
 		Named();
 		Play();
@@ -337,7 +337,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J13_DeathOnAnotherSnake_TheKillerIsCredited_TheBodyLeavesOrbs_TheReasonShows_TheCameraFollows()
+	public void DeathOnAnotherSnake_TheKillerIsCredited_TheBodyLeavesOrbs_TheReasonShows_TheCameraFollows()
 	{
 		Named();
 		Play(ais: 30);
@@ -376,7 +376,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J14_StormShrinksToTheMinimumOverTheTimer_OrbsOutsideGo_NewOnesCome_TheTimerShowsTheTimeLeft_AMasterTakingOverContinuesIt()
+	public void StormShrinksToTheMinimumOverTheTimer_OrbsOutsideGo_NewOnesCome_TheTimerShowsTheTimeLeft_AMasterTakingOverContinuesIt()
 	{
 		Named();
 		MatchTime(12);
@@ -411,7 +411,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J15_TheSnakesAliveAndTheRankShow_TopThreeTopTwoAndWinnerOverlaysPlay()
+	public void TheSnakesAliveAndTheRankShow_TopThreeTopTwoAndWinnerOverlaysPlay()
 	{
 		Named();
 		Play(ais: 30);
@@ -435,7 +435,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J16_TimeUpOpensThePopUpWithTheCoinsWon_BackInTheMenuTheyAreAddedAndTheMatchShown_ALeftMatchIsNot()
+	public void TimeUpOpensThePopUpWithTheCoinsWon_BackInTheMenuTheyAreAddedAndTheMatchShown_ALeftMatchIsNot()
 	{
 		Named();
 		int allDead = 0;
@@ -470,7 +470,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J17_AISnakesAreNamedFromTheList_WanderInsideTheStorm_Run_AndDieInIt()
+	public void AISnakesAreNamedFromTheList_WanderInsideTheStorm_Run_AndDieInIt()
 	{
 		Named();
 		Play(ais: 30);
@@ -496,7 +496,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J18_MiniMapFollowsTheStorm_ThePingLineShows()
+	public void MiniMapFollowsTheStorm_ThePingLineShows()
 	{
 		Named();
 		Play();
@@ -512,7 +512,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J19_SaveDataIsReadAtStartAndWrittenOnQuitOrInTheBackground()
+	public void SaveDataIsReadAtStartAndWrittenOnQuitOrInTheBackground()
 	{
 		Start("{\"userName\":\"Ann\",\"currentSkinID\":\"skin_lava\",\"availableSkinsID\":[\"skin_lava\"]}");
 		Click(Menu + "StoreButton");

@@ -271,7 +271,7 @@ public class PortalGun : MonoBehaviour, IGameplay
         secondPortal.SetNextPortalRotation(exitAngle);
     }
 
-    public void SetPortalsOnPoints2()
+    public void SetPortalsOnPoints()
     {
         _timer = 0f;
         portalOUT.gameObject.SetActive(false);

@@ -120,7 +120,7 @@ namespace Snake
             if (inputManager.IsCanclePortal)
                 portalGun.DisablePortalTarget();
             else
-                portalGun.SetPortalsOnPoints2();
+                portalGun.SetPortalsOnPoints();
         }
 
         /// <summary>

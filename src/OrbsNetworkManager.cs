@@ -135,11 +135,11 @@ public class OrbsNetworkManager : Photon.MonoBehaviour
     {
         Observable.FromCoroutine(() => checkStorm()).Subscribe().AddTo(disposables);
 
-        var leo = FindObjectsOfType<UltraOrbController>();
+        var foundUltraOrbs = FindObjectsOfType<UltraOrbController>();
         // FindObjectsOfType returns an empty array rather than null when nothing is found, so the
         // loop just runs zero times then.
-        if (leo == null) return;
-        ultraOrbs = leo.ToList();
+        if (foundUltraOrbs == null) return;
+        ultraOrbs = foundUltraOrbs.ToList();
         for (var i = 0; i < ultraOrbs.Count; i++)
         {
             ultraOrbs[i].ContinueMovement();

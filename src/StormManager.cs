@@ -69,7 +69,7 @@ public class StormManager : Photon.MonoBehaviour
         float _time = CurrentTime;
         // Speed is chosen so the ring reaches the min radius as the timer runs out. With 80, 5 and
         // 90 seconds, that is 75 / 90 ≈ 0.83 units per second.
-        float speed = ((float)maxRadius - (float)minRadius) / CurrentTime;
+        float speed = (maxRadius - minRadius) / CurrentTime;
         isStormStarted = true;
         // Runs till the radius and time sent are the minimum and none left. The time's end closes
         // the match, so a call missed while disconnected is made up once connected.
@@ -103,7 +103,7 @@ public class StormManager : Photon.MonoBehaviour
         float distance = CurrentRadius;
 
         float _time = CurrentTime;
-        float speed = ((float)CurrentRadius - (float)minRadius) / CurrentTime;
+        float speed = (CurrentRadius - minRadius) / CurrentTime;
         isStormStarted = true;
         while (CurrentRadius > minRadius || CurrentTime > 0)
         {

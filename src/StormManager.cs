@@ -66,7 +66,7 @@ public class StormManager : Photon.MonoBehaviour
         // Only the first step's waitTime is used, so stormSteps needs at least one entry.
         yield return Yielders.Get(stormSteps[0].waitTime);
 
-        float _time = CurrentTime;
+        float timeLeft = CurrentTime;
         // Speed is chosen so the ring reaches the min radius as the timer runs out. With 80, 5 and
         // 90 seconds, that is 75 / 90 ≈ 0.83 units per second.
         float speed = (maxRadius - minRadius) / CurrentTime;
@@ -76,7 +76,7 @@ public class StormManager : Photon.MonoBehaviour
         while (CurrentRadius > minRadius || CurrentTime > 0)
         {
             yield return Yielders.EndOfFrame;
-            _time -= Time.deltaTime;
+            timeLeft -= Time.deltaTime;
             distance -= Time.deltaTime * speed;
 
             if (distance < minRadius)
@@ -88,7 +88,7 @@ public class StormManager : Photon.MonoBehaviour
             // ends on the latest radius and time.
             if (photonView.isMine && PhotonNetwork.connected)
             {
-                photonView.RPC("SetScaleByDistance", PhotonTargets.AllBuffered, new object[] { distance, scale.x, _time });
+                photonView.RPC("SetScaleByDistance", PhotonTargets.AllBuffered, new object[] { distance, scale.x, timeLeft });
             }
         }
     }
@@ -102,13 +102,13 @@ public class StormManager : Photon.MonoBehaviour
 
         float distance = CurrentRadius;
 
-        float _time = CurrentTime;
+        float timeLeft = CurrentTime;
         float speed = (CurrentRadius - minRadius) / CurrentTime;
         isStormStarted = true;
         while (CurrentRadius > minRadius || CurrentTime > 0)
         {
             yield return Yielders.EndOfFrame;
-            _time -= Time.deltaTime;
+            timeLeft -= Time.deltaTime;
             distance -= Time.deltaTime * speed;
 
             if (distance < minRadius)
@@ -118,7 +118,7 @@ public class StormManager : Photon.MonoBehaviour
 
             if (photonView.isMine && PhotonNetwork.connected)
             {
-                photonView.RPC("SetScaleByDistance", PhotonTargets.AllBuffered, new object[] { distance, scale.x, _time });
+                photonView.RPC("SetScaleByDistance", PhotonTargets.AllBuffered, new object[] { distance, scale.x, timeLeft });
             }
         }
     }

@@ -15,7 +15,7 @@ public class SpawnPoint : MonoBehaviour
     [SerializeField] private LayerMask layer;
     [SerializeField] private LayerMask stormLayer;
     private bool isOutOfGame = false;
-    private Collider[] obj;
+    private Collider[] occupants;
     private Collider[] storm;
 
     public bool isFree { get; private set; }
@@ -40,9 +40,9 @@ public class SpawnPoint : MonoBehaviour
     {
         if (isOutOfGame) { return; }
 
-        obj = Physics.OverlapSphere(transform.position, radius, layer);
+        occupants = Physics.OverlapSphere(transform.position, radius, layer);
 
-        if (obj != null && obj.Length > 0)
+        if (occupants != null && occupants.Length > 0)
         {
             isFree = false;
         }

@@ -59,17 +59,17 @@ public class SkinManager : MonoBehaviour
     public SnakeBodyConfig GetBodyConfigById(string id)
     {
         // The default body is returned when no id matches, including a null or unknown saved id.
-        SnakeBodyConfig sbc = defaultBody.bodyConfig;
+        SnakeBodyConfig bodyConfig = defaultBody.bodyConfig;
 
         // The loop does not stop at a match, so with duplicate ids the last entry wins.
         for (int i = 0; i < skinConfigs.SkinConfigs.Length; i++)
         {
             if (skinConfigs.SkinConfigs[i].id == id) {
-                sbc = skinConfigs.SkinConfigs[i].bodyConfig;
+                bodyConfig = skinConfigs.SkinConfigs[i].bodyConfig;
             }
         }
 
-        return sbc;
+        return bodyConfig;
 
     }
 
@@ -80,17 +80,17 @@ public class SkinManager : MonoBehaviour
     /// <returns></returns>
     public SkinStoreConfig.SkinConfig GetSkinById(string id)
     {
-        SkinStoreConfig.SkinConfig sbc = defaultBody;
+        SkinStoreConfig.SkinConfig skinConfig = defaultBody;
 
         for (int i = 0; i < skinConfigs.SkinConfigs.Length; i++)
         {
             if (skinConfigs.SkinConfigs[i].id == id)
             {
-                sbc = skinConfigs.SkinConfigs[i];
+                skinConfig = skinConfigs.SkinConfigs[i];
             }
         }
 
-        return sbc;
+        return skinConfig;
 
     }
 
@@ -104,9 +104,9 @@ public class SkinManager : MonoBehaviour
     {
         // A fresh default is built here, unlike the body lookup, so only the default sprite is
         // copied and the layer is forced to HelmetDown.
-        HelmetStoreConfig.HelmetConfig hsc = new HelmetStoreConfig.HelmetConfig();
-        hsc.helmetSprite = defaultHelmet.helmetSprite;
-        hsc.Layer = HelmetStoreConfig.HelmetConfig.HelmetLayer.HelmetDown;
+        HelmetStoreConfig.HelmetConfig helmetConfig = new HelmetStoreConfig.HelmetConfig();
+        helmetConfig.helmetSprite = defaultHelmet.helmetSprite;
+        helmetConfig.Layer = HelmetStoreConfig.HelmetConfig.HelmetLayer.HelmetDown;
 
         for (int i = 0; i < helmetConfigs.HelmetConfigs.Length; i++)
         {
@@ -114,11 +114,11 @@ public class SkinManager : MonoBehaviour
             {
                 // Config entries are copied in whole, so a match also brings that entry's own
                 // layer.
-                hsc = helmetConfigs.HelmetConfigs[i];
+                helmetConfig = helmetConfigs.HelmetConfigs[i];
             }
         }
 
-        return hsc;
+        return helmetConfig;
 
     }
 
@@ -142,7 +142,7 @@ public class SkinManager : MonoBehaviour
     /// <returns> A configuration for snake's body skin! </returns>
     public SnakeBodyConfig GetCurrentBodyConfig()
     {
-        SnakeBodyConfig sbc = defaultBody.bodyConfig;
+        SnakeBodyConfig bodyConfig = defaultBody.bodyConfig;
 
         // Reads the saved skin id from GameManager, so GameData must be loaded before this runs.
         string id = Snake.Managers.GameManager.Instance.GameData.currentSkinID;
@@ -151,11 +151,11 @@ public class SkinManager : MonoBehaviour
         {
             if(skinConfigs.SkinConfigs[i].id == id)
             {
-                sbc = skinConfigs.SkinConfigs[i].bodyConfig;
+                bodyConfig = skinConfigs.SkinConfigs[i].bodyConfig;
             }
         }
 
-        return sbc;
+        return bodyConfig;
     }
 
 
@@ -165,7 +165,7 @@ public class SkinManager : MonoBehaviour
     /// <returns> The sprite of the snake's current helmet! </returns>
     public Sprite GetCurrentHelmetSprite()
     {
-        Sprite s = defaultHelmet.helmetSprite;
+        Sprite helmetSprite = defaultHelmet.helmetSprite;
 
         string id = Snake.Managers.GameManager.Instance.GameData.currentHelmetID;
 
@@ -173,11 +173,11 @@ public class SkinManager : MonoBehaviour
         {
             if (helmetConfigs.HelmetConfigs[i].id == id)
             {
-                s = helmetConfigs.HelmetConfigs[i].helmetSprite;
+                helmetSprite = helmetConfigs.HelmetConfigs[i].helmetSprite;
             }
         }
 
-        return s;
+        return helmetSprite;
     }
 
 }

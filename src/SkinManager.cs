@@ -125,14 +125,12 @@ public class SkinManager : MonoBehaviour
 
     public string GetCurrentBodyID()
     {
-        string id = Snake.Managers.GameManager.Instance.GameData.currentSkinID;
-        return id;
+        return Snake.Managers.GameManager.Instance.GameData.currentSkinID;
     }
 
     public string GetCurrentHelmetID()
     {
-        string id = Snake.Managers.GameManager.Instance.GameData.currentHelmetID;
-        return id;
+        return Snake.Managers.GameManager.Instance.GameData.currentHelmetID;
     }
 
 

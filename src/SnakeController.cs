@@ -371,11 +371,11 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
 
     public void RotatePupils(Vector3 rotateDirection)
 	{
-		var newPup = rotateDirection.normalized * 0.1f;
-		newPup = Vector3.ClampMagnitude(newPup, 0.1f);
-		newPup.z = transform.position.y;
-		pupilRight.transform.localPosition = newPup;
-		pupilLeft.transform.localPosition = newPup;
+		var pupilPosition = rotateDirection.normalized * 0.1f;
+		pupilPosition = Vector3.ClampMagnitude(pupilPosition, 0.1f);
+		pupilPosition.z = transform.position.y;
+		pupilRight.transform.localPosition = pupilPosition;
+		pupilLeft.transform.localPosition = pupilPosition;
 	}
 
     public Transform GetPriviusBodyPartTransform(int index)

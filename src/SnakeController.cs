@@ -703,7 +703,7 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
         // Spread the teardown over physics steps, removing about fixedDeltaTime × part count parts
         // per step. With 0.02 s and 120 parts that is 2 parts per step; fewer than 50 parts
         // truncate to 0, so the next line forces at least one.
-        int deleteCount = (int) (Time.fixedDeltaTime * SnakeBodyPart.Count / 1f);
+        int deleteCount = (int) (Time.fixedDeltaTime * SnakeBodyPart.Count);
         if (deleteCount == 0) deleteCount = 1;
         while (index < SnakeBodyPart.Count)
         {

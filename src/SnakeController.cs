@@ -707,14 +707,14 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
         if (deleteCount == 0) deleteCount = 1;
         while (index < SnakeBodyPart.Count)
         {
-            var delta = index + deleteCount;
+            var batchEnd = index + deleteCount;
             // Shrink the last batch so the index never runs past the end of the list.
-            if (delta > SnakeBodyPart.Count)
+            if (batchEnd > SnakeBodyPart.Count)
             {
                 deleteCount = SnakeBodyPart.Count - index;
-                delta = SnakeBodyPart.Count;
+                batchEnd = SnakeBodyPart.Count;
             }
-            for (int i = index; i < delta; i++)
+            for (int i = index; i < batchEnd; i++)
             {
                 // Only every third part leaves an orb, jittered sideways by up to a quarter of the
                 // head width so the orbs do not stack on the body line.

@@ -292,7 +292,7 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
     {
         if (IsDead) return;
         // The count is read once, so parts added during the loop are not moved this frame.
-        for (int i = SnakeBodyPart.Count, j = 0; j < i; j++)
+        for (int count = SnakeBodyPart.Count, j = 0; j < count; j++)
         {
 			SnakeBodyPart[j].Move();
         }

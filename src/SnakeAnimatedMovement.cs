@@ -40,7 +40,7 @@ public class SnakeAnimatedMovement : MonoBehaviour
     public int BodyCount => bodyCount;
 
 
-    private float index;
+    private float elapsedTime;
     private Vector3 pos;
     private Vector3 rot;
     private int _currentMaterialIndex;
@@ -48,12 +48,12 @@ public class SnakeAnimatedMovement : MonoBehaviour
 
     public void Update()
     {
-        index += Time.deltaTime;
+        elapsedTime += Time.deltaTime;
 
         // Both waves use one clock: y swings within ±amplitude, z within -90 ± rotationAmplitude.
         // With amplitude 10 and omega 1, y goes 10 → -10 in about 3.14 s.
-        float y = amplitude * Mathf.Cos(omega * index);
-        float z = (-90f) + rotationAmplitude * Mathf.Cos(rotationOmega * index);
+        float y = amplitude * Mathf.Cos(omega * elapsedTime);
+        float z = (-90f) + rotationAmplitude * Mathf.Cos(rotationOmega * elapsedTime);
         pos.y = y;
         rot.z = z;
 

@@ -106,9 +106,9 @@ public class SnakeBody : MonoBehaviour
         runningOverTime = overTime / _head.RunMultiplier;
 	}
 
-    public void SubtractOvertime(float addOverTime)
+    public void SubtractOvertime(float subtractOverTime)
     {
-        overTime -= addOverTime;
+        overTime -= subtractOverTime;
         runningOverTime = overTime / _head.RunMultiplier;
     }
 

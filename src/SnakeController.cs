@@ -292,7 +292,7 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
     {
         if (IsDead) return;
         // The count is read once, so parts added during the loop are not moved this frame.
-        for (int i = SnakeBodyPart.Count, j = 0; j < i; j++)
+        for (int count = SnakeBodyPart.Count, j = 0; j < count; j++)
         {
 			SnakeBodyPart[j].Move();
         }
@@ -371,11 +371,11 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
 
     public void RotatePupils(Vector3 rotateDirection)
 	{
-		var newPup = rotateDirection.normalized * 0.1f;
-		newPup = Vector3.ClampMagnitude(newPup, 0.1f);
-		newPup.z = transform.position.y;
-		pupilRight.transform.localPosition = newPup;
-		pupilLeft.transform.localPosition = newPup;
+		var pupilPosition = rotateDirection.normalized * 0.1f;
+		pupilPosition = Vector3.ClampMagnitude(pupilPosition, 0.1f);
+		pupilPosition.z = transform.position.y;
+		pupilRight.transform.localPosition = pupilPosition;
+		pupilLeft.transform.localPosition = pupilPosition;
 	}
 
     public Transform GetPriviusBodyPartTransform(int index)
@@ -703,18 +703,18 @@ public class SnakeController : Photon.MonoBehaviour, IGameplay
         // Spread the teardown over physics steps, removing about fixedDeltaTime × part count parts
         // per step. With 0.02 s and 120 parts that is 2 parts per step; fewer than 50 parts
         // truncate to 0, so the next line forces at least one.
-        int deleteCount = (int) (Time.fixedDeltaTime * SnakeBodyPart.Count / 1f);
+        int deleteCount = (int) (Time.fixedDeltaTime * SnakeBodyPart.Count);
         if (deleteCount == 0) deleteCount = 1;
         while (index < SnakeBodyPart.Count)
         {
-            var delta = index + deleteCount;
+            var batchEnd = index + deleteCount;
             // Shrink the last batch so the index never runs past the end of the list.
-            if (delta > SnakeBodyPart.Count)
+            if (batchEnd > SnakeBodyPart.Count)
             {
                 deleteCount = SnakeBodyPart.Count - index;
-                delta = SnakeBodyPart.Count;
+                batchEnd = SnakeBodyPart.Count;
             }
-            for (int i = index; i < delta; i++)
+            for (int i = index; i < batchEnd; i++)
             {
                 // Only every third part leaves an orb, jittered sideways by up to a quarter of the
                 // head width so the orbs do not stack on the body line.

@@ -20,7 +20,7 @@ public class StoreViewController : MonoBehaviour, IView
 	private List<SkinStoreItem> skins;
 	private List<HelmetStoreItem> helmets;
 
-	private SkinManager Skins => GameManager.Instance.SkinManager;
+	private SkinManager SkinManager => GameManager.Instance.SkinManager;
 
 	public void Open()
 	{
@@ -37,17 +37,17 @@ public class StoreViewController : MonoBehaviour, IView
 	private void CreateItems()
 	{
 		skins = new List<SkinStoreItem>();
-		foreach (SkinStoreConfig.SkinConfig config in Skins.Skins.SkinConfigs)
+		foreach (SkinStoreConfig.SkinConfig config in SkinManager.Skins.SkinConfigs)
 		{
 			SkinStoreItem item = Instantiate(skinItemPrefab, skinsParent);
-			item.Setup(config, Skins.GetCurrentHelmetSprite());
+			item.Setup(config, SkinManager.GetCurrentHelmetSprite());
 			item.BuyAction += id => { if (Buy(id, config.coins, false)) item.OnItemSelect(); };
 			item.ItemSelectAction += SelectSkin;
 			skins.Add(item);
 		}
 
 		helmets = new List<HelmetStoreItem>();
-		foreach (HelmetStoreConfig.HelmetConfig config in Skins.Helmets.HelmetConfigs)
+		foreach (HelmetStoreConfig.HelmetConfig config in SkinManager.Helmets.HelmetConfigs)
 		{
 			HelmetStoreItem item = Instantiate(helmetItemPrefab, helmetsParent);
 			item.Setup(config);
@@ -64,8 +64,8 @@ public class StoreViewController : MonoBehaviour, IView
 		foreach (HelmetStoreItem item in helmets) item.SetAvailable(IsOwned(data.availableHelmetsID, item.ID, item.HelmetConfig.coins));
 
 		coinsText.text = GameManager.Instance.EconomyManager.GetCoinsAmount().ToString("N0");
-		string helmet = Skins.GetHelmetByID(data.currentHelmetID).name ?? Skins.DefaultHelmet.name;
-		currentText.text = string.Format("SKIN: {0}  HELMET: {1}", Skins.GetSkinById(data.currentSkinID).name, helmet);
+		string helmet = SkinManager.GetHelmetByID(data.currentHelmetID).name ?? SkinManager.DefaultHelmet.name;
+		currentText.text = string.Format("SKIN: {0}  HELMET: {1}", SkinManager.GetSkinById(data.currentSkinID).name, helmet);
 	}
 
 	private static bool IsOwned(List<string> owned, string id, int coins)

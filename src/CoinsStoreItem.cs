@@ -16,7 +16,7 @@ public class CoinsStoreItem : StoreItem {
 	public void Init(Product product, IAPController iap) {
 		this.iap = iap;
 		this.productId = product.definition.id;
-		// Already formatted by the store, so the N0 format on line 23 leaves it unchanged.
+		// Already formatted by the store, so the N0 format in the Setup call below leaves it unchanged.
 		this.price = product.metadata.localizedPriceString;
 
 		var productConfig = this.iap.IAPManager.IAPProductsConfig.GetProductById(this.productId);

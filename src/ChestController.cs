@@ -12,7 +12,7 @@ public class ChestController : MonoBehaviour
     [SerializeField] private Button actioveChestButton;
 
     private readonly string ChestTimerKey = "CHE$TLastTime";
-    private readonly string ChestIndex = "CHE$TLastIndex";
+    private readonly string ChestIndexKey = "CHE$TLastIndex";
    
     [SerializeField] private Text chestText;    
     [SerializeField] private DailyChest[] dailyChests;
@@ -86,7 +86,7 @@ public class ChestController : MonoBehaviour
     public void OnActiveButton()
     {
         GameManager.Instance.AudioManager.PlayClickSound();
-        int index = PlayerPrefs.GetInt(ChestIndex);
+        int index = PlayerPrefs.GetInt(ChestIndexKey);
 
         chestsPopUp.gameObject.SetActive(true);
 
@@ -104,7 +104,7 @@ public class ChestController : MonoBehaviour
                 index = 0;
             }
             
-            PlayerPrefs.SetInt(ChestIndex, index);
+            PlayerPrefs.SetInt(ChestIndexKey, index);
             PlayerPrefs.Save();
 
             SetChestUseTime();

@@ -106,7 +106,7 @@ public class AIManager : Photon.MonoBehaviour
             aiManagers.Add(ai);
         }
     }
-    private IEnumerator aiGenerator()
+    private IEnumerator generateAIsOverFrames()
     {
         Debug.Log("AIManager StartGenerateAIs " + count + " CONNECTED " + PhotonNetwork.connected + " GAME OVER " + GameManager.Instance.isGameOver);
         GameManager.Instance.RestartGame();

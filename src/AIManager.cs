@@ -61,17 +61,17 @@ public class AIManager : Photon.MonoBehaviour
 
     private void AIGenerator()
     {
-        GameObject backGroundParent;
+        GameObject aiSnakeParent;
 
         Vector3 pos;
 
         for (int i = 0; i < count; i++)
         {
-            backGroundParent = new GameObject("AI Snake");
-            backGroundParent.transform.SetParent(transform);
+            aiSnakeParent = new GameObject("AI Snake");
+            aiSnakeParent.transform.SetParent(transform);
             pos = spawnManager.GetFreePositionSnake();
             SnakeController controller = Instantiate(AIObjects[Random.Range(0, AIObjects.Length)], pos, Quaternion.identity);
-            controller.transform.SetParent(backGroundParent.transform);
+            controller.transform.SetParent(aiSnakeParent.transform);
             controllers.Add(controller);
         }
     }
@@ -117,10 +117,10 @@ public class AIManager : Photon.MonoBehaviour
         {
             Vector3 pos = spawnManager.GetFreePositionSnake();
             int typeIndex = UnityEngine.Random.Range(0, AIObjects.Length);
-            int skinId = UnityEngine.Random.Range(0, GameManager.Instance.SkinManager.Skins.SkinConfigs.Length);
+            int skinIndex = UnityEngine.Random.Range(0, GameManager.Instance.SkinManager.Skins.SkinConfigs.Length);
             GameObject obj = PhotonNetwork.InstantiateSceneObject(AIObjects[typeIndex].transform.name, pos, Quaternion.identity, 0, null);
             Snake.Multiplayer.OnlineAISnakeManager ai = obj.GetComponent<Snake.Multiplayer.OnlineAISnakeManager>();
-            ai.SetupID(i, GameManager.Instance.SkinManager.Skins.SkinConfigs[skinId].id, false);
+            ai.SetupID(i, GameManager.Instance.SkinManager.Skins.SkinConfigs[skinIndex].id, false);
             aiManagers.Add(ai);
             // Spreads the spawns out at one snake per frame.
             yield return Yielders.EndOfFrame;

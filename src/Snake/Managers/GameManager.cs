@@ -134,7 +134,7 @@ namespace Snake.Managers
         IEnumerator checkSnakes()
         {
             // Fires once GetAliveSnakes returns null. With no listener the event is skipped.
-            yield return new WaitUntil(() => (object)MatchInfo.GetAliveSnakes() == null);
+            yield return new WaitUntil(() => MatchInfo.GetAliveSnakes() == null);
             if (OnAllSnakesDie == null) yield break;
             OnAllSnakesDie.Invoke();
         }

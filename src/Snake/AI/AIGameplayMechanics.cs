@@ -65,7 +65,7 @@ namespace Snake.AI
         [SerializeField]
         private SnakeAnimationBehaviour snakeAnimation;
 
-        private int _shotCount;
+        private int shotsFired;
         private RaycastHit hit;
         private bool inited;
         private bool isRunning;
@@ -92,9 +92,9 @@ namespace Snake.AI
 
         private void ShotPortal()
         {
-            // _shotCount is never reset here, so each bot fires at most shotCount portals in its
+            // shotsFired is never reset here, so each bot fires at most shotCount portals in its
             // lifetime.
-            if (_shotCount >= shotCount || !gun.IsCanShot) return;
+            if (shotsFired >= shotCount || !gun.IsCanShot) return;
 
             if (Physics.Raycast(transform.position, transform.forward, out hit, hitDistance, snakeLayers))
             {
@@ -126,7 +126,7 @@ namespace Snake.AI
                 // so the portal path beyond the enemy is clear. This overwrites hit.
                 if (!Physics.Raycast(hit.transform.position + transform.forward*1.5f, transform.forward, out hit, gun.HitDistance, obstacles))
                 {
-                    _shotCount++;
+                    shotsFired++;
                     snakeAnimation.PlayShotAnimation(false);
                     gun.SetPortalsOnPointsForAI();
                 }

@@ -117,10 +117,9 @@ namespace Snake.AI
                 }
                 if (enemyID == snakeID) return;
 
-                var rnd = Random.value;
                 // Chance is a percentage checked once per shootingUpdateTime. At 10 and 1 s, that
                 // is about one shot per 10 s of facing an enemy.
-                if (rnd <= shootingChance / 100f)
+                if (Random.value <= shootingChance / 100f)
                 {
                 // Checks for obstacles starting 1.5 units past the target along the bot's facing,
                 // so the portal path beyond the enemy is clear. This overwrites hit.
@@ -142,8 +141,7 @@ namespace Snake.AI
 
             if (!Physics.Raycast(transform.position, transform.forward, out hit, runDistance, runningObstacles))
             {
-                var rnd = Random.value;
-                if (rnd <= runningChance / 100f)
+                if (Random.value <= runningChance / 100f)
                 {
                     snake.ChangeMovementState(SnakeController.MovementState.Running);
 
@@ -183,7 +181,6 @@ namespace Snake.AI
         private IEnumerator startRun(float runningTime)
         {
             var time = 0f;
-            var isAtObstacle = false;
             while (time <= runningTime)
             {
                 time += Time.fixedDeltaTime;

@@ -241,8 +241,8 @@ namespace Snake.Managers
             {
                 // The storm is a scene object so it survives this client leaving and stays with
                 // the room.
-                GameObject s = PhotonNetwork.InstantiateSceneObject(storm.transform.name, Vector3.zero, Quaternion.identity, 0, null);
-                StormManager newStorm = s.GetComponent<StormManager>();
+                GameObject stormObject = PhotonNetwork.InstantiateSceneObject(storm.transform.name, Vector3.zero, Quaternion.identity, 0, null);
+                StormManager newStorm = stormObject.GetComponent<StormManager>();
                 newStorm.StartStorm();
                 aiManager.StartGenerateAIs(isBoosted);
                 // Orbs get the new storm instance, not the serialized field, so they follow the

@@ -33,13 +33,13 @@ public class ChestController : MonoBehaviour
 
     public bool CheckChest()
     {
-        bool isActive = (GetLastChestSeconds() - chestWaitingSeconds * 10000000L) >= 0 ? true : false;
+        bool isActive = (GetTicksSinceLastChest() - chestWaitingSeconds * TimeSpan.TicksPerSecond) >= 0 ? true : false;
         SetActiveChest(isActive);
 
         return isActive;
     }
 
-    public long GetLastChestSeconds()
+    public long GetTicksSinceLastChest()
     {
         string lastTimeString = PlayerPrefs.GetString(ChestTimerKey);
 
@@ -128,8 +128,8 @@ public class ChestController : MonoBehaviour
     {
         while (!IsActive)
         {
-            long ticks = GetLastChestSeconds();
-            if (ticks >= chestWaitingSeconds * 10000000L) SetActiveChest(true);
+            long ticks = GetTicksSinceLastChest();
+            if (ticks >= chestWaitingSeconds * TimeSpan.TicksPerSecond) SetActiveChest(true);
             else UpdateChestTimer(ticks);
             yield return Yielders.Get(1f); 
         }
@@ -138,7 +138,7 @@ public class ChestController : MonoBehaviour
     private void UpdateChestTimer(long ticks)
     {
 
-        TimeSpan timeSpan = TimeSpan.FromTicks(chestWaitingSeconds * 10000000L - ticks);
+        TimeSpan timeSpan = TimeSpan.FromTicks(chestWaitingSeconds * TimeSpan.TicksPerSecond - ticks);
 
         string remaining = string.Format("{0:00}:{1:00}:{2:00}",
               (int)timeSpan.TotalHours,

@@ -65,9 +65,7 @@ public class OrbsNetworkManager : Photon.MonoBehaviour
         radius = GameManager.Instance.Configs.stormRadiusMax;
         ultraOrbs = new List<UltraOrbController>();
         // Every client gets the spawn and removal calls; only the master generates the field.
-        orderedOrbs = new List<List<OrbController>>();
-        for (var i = 0; i < layersCount; i++)
-            orderedOrbs.Add(new List<OrbController>());
+        CreateLayers();
     }
 
 
@@ -146,12 +144,17 @@ public class OrbsNetworkManager : Photon.MonoBehaviour
         }
     }
 
-    private void GenerateOrbs()
+    private void CreateLayers()
     {
         orderedOrbs = new List<List<OrbController>>();
 
         for (var i = 0; i < layersCount; i++)
             orderedOrbs.Add(new List<OrbController>());
+    }
+
+    private void GenerateOrbs()
+    {
+        CreateLayers();
 
         maxRadius = (int) storm.MaxRadius;
         // Layers split squared distance evenly: with maxRadius 100 and 100 layers each layer spans

@@ -88,8 +88,12 @@ static class G
 	}
 
 	/// <summary>Shortens the match: the storm's timer, a scene value (Resources/Scene.json), on the storm prefab.</summary>
-	public static void MatchTime(float seconds) => typeof(StormManager).GetField("timer", BindingFlags.Instance | BindingFlags.NonPublic)
-		.SetValue(Resources.Load<GameObject>("Storm").GetComponent<StormManager>(), seconds);
+	public static void MatchTime(float seconds) => SetPrivate(Resources.Load<GameObject>("Storm").GetComponent<StormManager>(), "timer", seconds);
+
+	/// <summary>A script's private field, as the inspector or the script itself holds it.</summary>
+	public static object Private(object on, string name) => PrivateField(on, name).GetValue(on);
+	public static void SetPrivate(object on, string name, object value) => PrivateField(on, name).SetValue(on, value);
+	static FieldInfo PrivateField(object on, string name) => on.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
 
 	/// <summary>The distance on the arena's plane (the camera is above it).</summary>
 	public static float Flat(Vector3 a, Vector3 b) { a.y = b.y = 0; return (a - b).magnitude; }

@@ -369,10 +369,9 @@ public class JobTests
 		Until(() => Text(UI + "PlayerRank") == "SNAKES: " + GM.MatchInfo.GetAliveSnakesCount(), 1, "the count of the living");
 
 		// A followed snake destroyed, as a game over does, not switched off: the camera moves on, or the match ends.
-		var target = typeof(SnakeCamera).GetField("m_Target", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-		var followed = target.GetValue(Get<SnakeCamera>("Bob1/SnakeCamera"));
+		var followed = Private(Get<SnakeCamera>("Bob1/SnakeCamera"), "m_Target");
 		Object.Destroy(((Transform)followed).gameObject);
-		Until(() => !Shown("Bob1") || !ReferenceEquals(target.GetValue(Get<SnakeCamera>("Bob1/SnakeCamera")), followed), 1, "the camera off the destroyed snake");
+		Until(() => !Shown("Bob1") || !ReferenceEquals(Private(Get<SnakeCamera>("Bob1/SnakeCamera"), "m_Target"), followed), 1, "the camera off the destroyed snake");
 	}
 
 	[Fact]

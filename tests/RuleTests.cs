@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Gameplay;
 using Newtonsoft.Json;
 using Pooling;
@@ -255,12 +254,11 @@ public class RuleTests
 		Assert.Equal(1, dropped.Factor);
 
 		// The scene-object spawner (not in this scene) puts its count of orbs in the room, the orb prefab in Resources.
-		void Field(object on, string name, object value) => on.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(on, value);
-		var prefab = (OrbController)typeof(OrbsNetworkManager).GetField("orb", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GM.OrbManager);
+		var prefab = (OrbController)Private(GM.OrbManager, "orb");
 		EngineLoop.AddResource(prefab.name, prefab.gameObject);
 		var spawner = new GameObject("OrbsRandom").AddComponent<OrbsRandomGeneration>();
-		Field(spawner, "orb", prefab);
-		Field(spawner, "count", 3f);
+		SetPrivate(spawner, "orb", prefab);
+		SetPrivate(spawner, "count", 3f);
 		spawner.Replay();
 		Assert.Equal(3, spawner.GetComponentsInChildren<OrbController>().Length);
 
